@@ -1,0 +1,9 @@
+namespace GaltaDor.CustomMap
+{
+    public enum CustomRouteTravelMode
+    {
+        Driving,
+        Walking,
+        Any
+    }
+}

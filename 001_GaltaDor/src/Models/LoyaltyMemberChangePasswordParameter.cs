@@ -1,0 +1,12 @@
+namespace GaltaDor.Models
+{
+    public class LoyaltyMemberChangePasswordParameter
+    {
+        public int LoyaltyMemberID { get; set; }
+        public string CurrentPassword { get; set; }
+        public string NewPassword { get; set; }
+        public string ConfirmPassword { get; set; }
+        public bool IsRecoveryMode { get; set; }
+        public string OTP { get; set; }
+    }
+}

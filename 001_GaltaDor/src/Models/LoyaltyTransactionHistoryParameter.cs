@@ -1,0 +1,8 @@
+namespace GaltaDor.Models
+{
+    public class LoyaltyTransactionHistoryParameter
+    {
+        public int Skip { get; set; }
+        public int Take { get; set; }
+    }
+}

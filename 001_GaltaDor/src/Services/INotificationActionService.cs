@@ -1,0 +1,9 @@
+using GaltaDor.Models;
+
+namespace GaltaDor.Services
+{
+    public interface INotificationActionService
+    {
+        void TriggerAction(MobileNotification notification);
+    }
+}

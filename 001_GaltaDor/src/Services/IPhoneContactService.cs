@@ -1,0 +1,9 @@
+using GaltaDor.Models;
+
+namespace GaltaDor.Services
+{
+    public interface IPhoneContactService
+    {
+        bool SaveContactToPhone(Contact contact);
+    }
+}

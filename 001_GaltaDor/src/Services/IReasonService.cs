@@ -1,0 +1,12 @@
+using Enumerations;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using GaltaDor.Models;
+
+namespace GaltaDor.Services
+{
+    public interface IReasonService
+    {
+        Task<List<Reason>> GetItemsLiveAsync(SystemReasonType type);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace GaltaDor.Services
+{
+    public interface IThemeService
+    {
+        List<Theme> GetAllThemes();
+        void LoadCurrentTheme();
+        void ApplyNextTheme();
+    }
+}

@@ -1,0 +1,12 @@
+using FFImageLoading.Forms;
+
+namespace JalteTo.Mobile.Controls
+{
+    public class CustomImage:CachedImage
+    {
+        public CustomImage()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace JalteTo.Mobile.Controls
+{
+   public delegate void PositionChangedEventHandler(object sender, PositionChangedEventArgs e);
+}

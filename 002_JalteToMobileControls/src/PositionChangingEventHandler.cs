@@ -1,0 +1,4 @@
+namespace JalteTo.Mobile.Controls
+{
+   public delegate void PositionChangingEventHandler(object sender, PositionChangingEventArgs e);
+}

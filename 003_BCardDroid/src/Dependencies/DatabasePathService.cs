@@ -1,0 +1,25 @@
+using System;
+using JalteTo.Mobile.Core.Database;
+using JalteTo.Mobile.Core.Exceptions;
+
+namespace BCard.Droid.Dependencies
+{
+    public class DatabasePathService : IDatabasePathService
+    {
+        public string GetDatabasePath()
+        {
+            try
+            {
+                // On Android, SpecialFolder.Personal maps to the app's private files directory.
+                var databasePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                return databasePath;
+            } 
+            catch (Exception ex)
+            {
+                // Logs, then rethrows, so callers still see the failure.
+                ExceptionHandler.LogException(ex);
+                throw ex;
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Text;
+using PCLCrypto;
+
+namespace JalteTo.Mobile.Core.Helpers
+{
+    public static class RandomNumberGenerator
+    {
+        public static string CreateUniqueId(int length = 64)
+        {
+            return ByteArrayToString(WinRTCrypto.CryptographicBuffer.GenerateRandom(length));
+        }
+
+        private static string ByteArrayToString(byte[] array)
+        {
+            StringBuilder hex = new StringBuilder(array.Length * 2);
+
+            foreach (byte b in array)
+            {
+                hex.AppendFormat("{0:x2}", b);
+            }
+
+            return hex.ToString();
+        }
+    }
+}
