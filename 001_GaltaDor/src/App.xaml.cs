@@ -3,11 +3,73 @@ using Xamarin.Forms;
 using JalteTo.Mobile.Core.Base;
 using Xamarin.Forms.Xaml;
 using JalteTo.Mobile.Core.Extensions;
+using JalteTo.Mobile.Core.Exceptions;
+using JalteTo.Mobile.Core.Services;
+using GaltaDor.LocalDatabases;
+using GaltaDor.Services;
+using GaltaDor.ViewModels;
+
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 
 namespace GaltaDor
 {
     public partial class App : BaseApp
     {
+        #region Properties
+
+        public static ISettingsService SettingsService { get; set; }
+
+        /// <summary>
+        /// The signed-in member's database; null for a guest or when nobody is signed in.
+        /// </summary>
+        public static MainDatabase LocalDatabase { get; set; }
+
+        public override int UserID => SettingsService?.LoyaltyMemberID ?? 0;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Called by the platform head with the theme name, the tenant GUID, the logo image, an
+        /// unused string and the two module flags.
+        /// </summary>
+        public App(string themeName, string tenantGuid, string logo, string fourth, bool isModuleLoyalty, bool isModuleBcard)
+        {
+            try
+            {
+                InitializeComponent();
+
+                SettingsService = ViewModelLocator.Resolve<ISettingsService>();
+                SettingsService.TenantGUID = tenantGuid;
+                SettingsService.IsModuleLoyalty = isModuleLoyalty;
+                SettingsService.IsModuleBcard = isModuleBcard;
+
+                // The given theme applies until the user picks another one.
+                if (SettingsService.SelectedThemeName == "")
+                {
+                    SettingsService.SelectedThemeName = themeName;
+                }
+                ViewModelLocator.Resolve<IThemeService>().LoadCurrentTheme();
+
+                Resources["TransactionDataTemplate"] = new DataTemplate(CreateTransactionItemView);
+
+                // A member still signed in from an earlier run gets the local database back.
+                if (SettingsService.IsLoggedIn && !SettingsService.IsGuestUser)
+                {
+                    LocalDatabase = new MainDatabase();
+                }
+
+                ViewModelLocator.Resolve<INavigationService>().InitializeAsync();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+            }
+        }
+
+        #endregion
+
         internal View CreateTransactionItemView()
         {
             var grid = new Grid

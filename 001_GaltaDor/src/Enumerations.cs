@@ -46,10 +46,21 @@ namespace GaltaDor
             AccountRemovalRequest = 1
         }
 
+        public enum LoyaltyMemberSessionStatus
+        {
+            Active = 1,
+            Inactive = 2
+        }
+
         public enum SystemStatus
         {
             Approved = 14,
             RequireApproval = 17,
+            /// <summary>
+            /// An approved member whose PIN recovery goes through an OTP: CheckEmail reports no
+            /// other status between ForgotPin's e-mail check and its save.
+            /// </summary>
+            AwaitingOTP = Approved,
         }
 
         public enum SystemTransactionType

@@ -32,7 +32,7 @@ namespace JalteTo.Mobile.Controls {
         public static BindableProperty CommandTappedProperty = BindableProperty.Create(
             "CommandTapped", 
             typeof(ICommand), 
-            typeof(CustomViewCell), 
+            typeof(CustomButtonCell), 
             (object)null,
             BindingMode.OneWay);
 
@@ -51,7 +51,7 @@ namespace JalteTo.Mobile.Controls {
         public static BindableProperty CommandTappedParameterProperty = BindableProperty.Create(
             "CommandTappedParameter",
             typeof(object),
-            typeof(CustomViewCell),
+            typeof(CustomButtonCell),
             (object)null,
             BindingMode.OneWay);
 

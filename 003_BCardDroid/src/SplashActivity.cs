@@ -31,11 +31,12 @@ namespace BCard.Droid
         }
 
         /// <summary>
-        /// A fresh intent is used, so extras on the launching intent are not forwarded.
+        /// A fresh intent is used; the launching intent's extras (a notification's "id") are copied onto it.
         /// </summary>
         private void InvokeMainActivity()
         {
             var activityIntent = new Intent(this, typeof(MainActivity));
+            activityIntent.PutExtras(Intent);
             StartActivity(activityIntent);
         }
     }

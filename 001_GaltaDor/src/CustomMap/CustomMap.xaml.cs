@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Input;
 
-using GaltaDor.Views.Map;
 
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;

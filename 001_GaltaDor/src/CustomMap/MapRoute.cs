@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 
-using GaltaDor.Views.Map;
-using GaltaDor.ViewModels.Infoflow;
 using JalteTo.Mobile.Core.Exceptions;
 
 namespace GaltaDor.CustomMap

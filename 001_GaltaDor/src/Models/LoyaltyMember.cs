@@ -1,5 +1,4 @@
 using System;
-using JalteTo.Mobile.Core.Enumerations;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Models.Base;

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-using GaltaDor.ViewModels.Vcard;
-using GaltaDor.Views.Vcard.Setup;
 
 using Xamarin.Forms;
 

@@ -2,7 +2,6 @@ using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Models.Base;
 using JalteTo.Mobile.Core.Services;
-using JalteTo.Mobile.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using GaltaDor.Contacts;
 
 namespace GaltaDor.Services
 {
@@ -485,6 +483,25 @@ namespace GaltaDor.Services
             finally
             {
                 App.LocalDatabase.Semaphore.Release();
+            }
+        }
+
+        /// <summary>
+        /// Local rows whose IsSynced flag is false; T is a BaseModelTable wherever this is called.
+        /// </summary>
+        public virtual async Task<List<T>> GetItemsNotSyncedAsync()
+        {
+            try
+            {
+                var item = Expression.Parameter(typeof(T), "x");
+                var notSynced = Expression.Lambda<Func<T, bool>>(Expression.Equal(Expression.Property(item, nameof(BaseModelTable.IsSynced)), Expression.Constant(false)), item);
+
+                return await GetItemsLocalAsync(notSynced);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.LogException(ex);
+                throw ex;
             }
         }
 

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Linq.Expressions;
 using GaltaDor.ViewModels;
 using JalteTo.Mobile.Core.Services;
-using GaltaDor.Enumerations;
+using static GaltaDor.Enumerations;
 using SQLite;
 using JalteTo.Mobile.Core.Models;
 

@@ -8,7 +8,7 @@ using JalteTo.Mobile.Core.Services;
 using GaltaDor.Models;
 using GaltaDor.Services;
 using GaltaDor.ViewModels;
-using GaltaDor.Enumerations;
+using static GaltaDor.Enumerations;
 
 namespace GaltaDor.Services
 {

@@ -1,4 +1,4 @@
-using Enumerations;
+using static GaltaDor.Enumerations;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using Enumerations;
+using static GaltaDor.Enumerations;
 using System.Threading.Tasks;
 using GaltaDor.Models;
 

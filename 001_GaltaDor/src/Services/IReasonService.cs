@@ -1,4 +1,4 @@
-using Enumerations;
+using static GaltaDor.Enumerations;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GaltaDor.Models;

@@ -72,6 +72,14 @@ namespace GaltaDor.Services
 
         string WebBackOfficeConnectionString { get; set; }
 
+        string DocumentIntelligenceEndpoint { get; set; }
+
+        string DocumentIntelligenceKey { get; set; }
+
+        string VisionEndpoint { get; set; }
+
+        string VisionKey { get; set; }
+
         string AccessToken { get; set; }
 
         string RefreshToken { get; set; }

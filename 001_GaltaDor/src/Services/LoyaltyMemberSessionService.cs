@@ -53,7 +53,7 @@ namespace GaltaDor.Services
                 CoreMessageDialog.ShowLoading(Translator.Translate("LOADING_SigningIn"));
                 var res = await _requestProvider.PostAsync(uri, param, canShowToast: false);
 
-                if (res.IsSuccessStatusCode)
+                if (res != null && res.IsSuccessStatusCode)
                 {
                     var serialized = await res.Content.ReadAsStringAsync();
                     session = await Task.Run(() => JsonConvert.DeserializeObject<LoyaltyMemberSession>(serialized, RequestProvider.SerializerSettings));
@@ -71,23 +71,23 @@ namespace GaltaDor.Services
 
                 App.SettingsService.Logout();
 
-                if (res.StatusCode == HttpStatusCode.Forbidden)
+                if (res?.StatusCode == HttpStatusCode.Forbidden)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_UserAccountDeactivated"), Translator.Translate("MSG_UserAccountDeactivated_Title"), "OK");
                 }
-                else if (res.StatusCode == HttpStatusCode.Unauthorized)
+                else if (res?.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_WrongPassword"), Translator.Translate("MSG_WrongPassword_Title"), "OK");
                 }
-                else if (res.StatusCode == HttpStatusCode.NotFound)
+                else if (res?.StatusCode == HttpStatusCode.NotFound)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_UserNotFound"), Translator.Translate("MSG_UserNotFound_Title"), "OK");
                 }
-                else if (res.StatusCode == HttpStatusCode.UpgradeRequired)
+                else if (res?.StatusCode == HttpStatusCode.UpgradeRequired)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_RegistrationInReview"), Translator.Translate("MSG_RegistrationInReview_Title"), "OK");
                 }
-                else if (res.StatusCode == HttpStatusCode.RequestTimeout)
+                else if (res?.StatusCode == HttpStatusCode.RequestTimeout)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_OTPExpired"), Translator.Translate("MSG_OTPExpired_Title"), "OK");
                 }

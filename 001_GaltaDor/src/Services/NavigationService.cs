@@ -267,7 +267,7 @@ namespace GaltaDor.Services
                             }
                         }
                     }
-                    for (var i = 0; i < mainPage.Navigation.NavigationStack.Count() - 1; i++)
+                    for (var i = mainPage.Navigation.NavigationStack.Count() - 2; i >= 0; i--)
                     {
                         var page = mainPage.Navigation.NavigationStack[i];
 

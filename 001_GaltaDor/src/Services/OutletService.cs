@@ -1,6 +1,5 @@
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Services;
-using JalteTo.Mobile.Core.Settings;
 using GaltaDor.Models;
 
 namespace GaltaDor.Services

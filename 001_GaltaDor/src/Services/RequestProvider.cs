@@ -160,7 +160,7 @@ namespace GaltaDor.Services
         /// bodies of failed responses are written to the console. Returns null only when no client
         /// could be created.
         /// </summary>
-        public async Task<HttpResponseMessage> PostAsync(string uri, object data, string header = "", bool requireToken = true)
+        public async Task<HttpResponseMessage> PostAsync(string uri, object data, string header = "", bool requireToken = true, bool canShowToast = true)
         {
             try
             {
@@ -192,7 +192,7 @@ namespace GaltaDor.Services
             }
         }
 
-        public async Task<TResult> PostAsync<TResult, TParameter>(string uri, TParameter data, string header = "", bool requireToken = true)
+        public async Task<TResult> PostAsync<TResult, TParameter>(string uri, TParameter data, string header = "", bool requireToken = true, bool canShowToast = true)
         {
             try
             {
@@ -212,7 +212,7 @@ namespace GaltaDor.Services
 
                 // Success is evaluated before the body is read. A failed status still reads the
                 // body, then returns default(TResult).
-                bool success = await HandleResponse(response);
+                bool success = await HandleResponse(response, canShowToast);
 
                 string responseContent = await response.Content.ReadAsStringAsync();
                 string serialized = responseContent;
@@ -275,7 +275,7 @@ namespace GaltaDor.Services
         /// <summary>
         /// The response body is deserialized into the same type as the payload that was sent.
         /// </summary>
-        public async Task<TResult> PutAsync<TResult>(string uri, TResult data, string header = "", bool requireToken = true)
+        public async Task<TResult> PutAsync<TResult>(string uri, TResult data, string header = "", bool requireToken = true, bool canShowToast = true)
         {
             try
             {
@@ -293,7 +293,7 @@ namespace GaltaDor.Services
 
                 HttpResponseMessage response = await httpClient.PutAsync(uri, content);
 
-                if (!(await HandleResponse(response)))
+                if (!(await HandleResponse(response, canShowToast)))
                 {
                     return default(TResult);
                 }
@@ -430,7 +430,7 @@ namespace GaltaDor.Services
             }
         }
 
-        private async Task<bool> HandleResponse(HttpResponseMessage response)
+        private async Task<bool> HandleResponse(HttpResponseMessage response, bool canShowToast = true)
         {
             try
             {
@@ -440,7 +440,7 @@ namespace GaltaDor.Services
 
                     // 401 and 403 fail silently. Other failures show the status name, e.g.
                     // "NotFound" for 404 or "InternalServerError" for 500.
-                    if (response.StatusCode != HttpStatusCode.Forbidden && response.StatusCode != HttpStatusCode.Unauthorized)
+                    if (canShowToast && response.StatusCode != HttpStatusCode.Forbidden && response.StatusCode != HttpStatusCode.Unauthorized)
                     {
                         MessageDialog.Toast(response.StatusCode.ToString());
                     }

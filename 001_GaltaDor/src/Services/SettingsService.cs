@@ -63,6 +63,10 @@ namespace GaltaDor.Services
         
         private const string IdApiConnectionString = "id_apiconnectionString";
         private const string IdWebBackOfficeConnectionString = "id_webbackofficeconnectionstring";        
+        private const string IdDocumentIntelligenceEndpoint = "id_documentintelligenceendpoint";
+        private const string IdDocumentIntelligenceKey = "id_documentintelligencekey";
+        private const string IdVisionEndpoint = "id_visionendpoint";
+        private const string IdVisionKey = "id_visionkey";
 
         private const string IdUserGUID = "id_userguid";
         private const string IdLoyaltyMemberSessionGUID = "id_loyaltymembersessionguid";
@@ -339,6 +343,34 @@ namespace GaltaDor.Services
         {
             get => GetValueOrDefault(IdWebBackOfficeConnectionString, "https://backoffice.example/");
             set => AddOrUpdateValue(IdWebBackOfficeConnectionString, value);
+        }
+
+        /// <inheritdoc />
+        public string DocumentIntelligenceEndpoint
+        {
+            get => GetValueOrDefault(IdDocumentIntelligenceEndpoint, Definitions.DocumentIntelligenceEndpoint);
+            set => AddOrUpdateValue(IdDocumentIntelligenceEndpoint, value);
+        }
+
+        /// <inheritdoc />
+        public string DocumentIntelligenceKey
+        {
+            get => GetValueOrDefault(IdDocumentIntelligenceKey, Definitions.DocumentIntelligenceKey);
+            set => AddOrUpdateValue(IdDocumentIntelligenceKey, value);
+        }
+
+        /// <inheritdoc />
+        public string VisionEndpoint
+        {
+            get => GetValueOrDefault(IdVisionEndpoint, "https://vision-endpoint.example/");
+            set => AddOrUpdateValue(IdVisionEndpoint, value);
+        }
+
+        /// <inheritdoc />
+        public string VisionKey
+        {
+            get => GetValueOrDefault(IdVisionKey, "<azure-vision-key>");
+            set => AddOrUpdateValue(IdVisionKey, value);
         }
 
         /// <inheritdoc />
@@ -620,8 +652,8 @@ namespace GaltaDor.Services
                 ReceivePushNotification = false;
                 NotificationTypeID = 0;
                 ChangePINRequired = false;
-                PIN = "GUEST_PIN_HASH_PLACEHOLDER";
-                Password = "GUEST_PIN_HASH_PLACEHOLDER";
+                PIN = JalteTo.Mobile.Core.Helpers.Encryption.GenerateHash(Definitions.GuestLoyaltyMemberPIN, Definitions.PasswordKey);
+                Password = JalteTo.Mobile.Core.Helpers.Encryption.GenerateHash(Definitions.GuestLoyaltyMemberPIN, Definitions.PasswordKey);
             }
             catch (Exception e)
             {

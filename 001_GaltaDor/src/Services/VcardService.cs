@@ -3,7 +3,6 @@ using Azure.AI.FormRecognizer.DocumentAnalysis;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Extensions;
 using JalteTo.Mobile.Core.Helpers;
-using JalteTo.Mobile.Core.Interfaces;
 using JalteTo.Mobile.Core.Models;
 using JalteTo.Mobile.Core.Services;
 using Plugin.Media.Abstractions;
@@ -143,8 +142,8 @@ namespace GaltaDor.Services
 
                 await Task.Run(() =>
                 {
-                    string endpoint = "https://ocr-resource.example/";
-                    string apiKey = "<OCR_API_KEY>";
+                    string endpoint = App.SettingsService.DocumentIntelligenceEndpoint;
+                    string apiKey = App.SettingsService.DocumentIntelligenceKey;
                     var modelId = "prebuilt-businessCard";
                     AzureKeyCredential credential = new AzureKeyCredential(apiKey);
 
@@ -217,7 +216,7 @@ namespace GaltaDor.Services
                                                 {
                                                     var lastNameValue = lastNameField.Value.AsString();
                                                     lastName = lastNameValue;
-                                                    bcard.LastName += lastNameValue;
+                                                    bcard.LastName = lastNameValue;
                                                     Console.WriteLine($"  Last Name: '{lastNameValue}', with confidence {lastNameField.Confidence}");
                                                 }
                                             }

@@ -2,7 +2,7 @@ using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Services;
-using Enumerations;
+using static GaltaDor.Enumerations;
 using GaltaDor.Models;
 using GaltaDor.Services;
 using System;
@@ -179,7 +179,7 @@ namespace GaltaDor.ViewModels
             {
                 if (AccountRemovalRequest.ReasonID == null)
                 {
-                    CoreMessageDialog.Show($"{Translator.Translate("Reason")} {Translator.Translate(nameof(Constants.MSG_IsRequired))}", "", "OK");
+                    CoreMessageDialog.Show($"{Translator.Translate("Reason")} {Translator.Translate("IsRequired")}", "", "OK");
                     return false;
                 }
 

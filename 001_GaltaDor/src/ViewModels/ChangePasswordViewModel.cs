@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using JalteTo.Mobile.Core.Base;
-using JalteTo.Mobile.Core.Enums;
 using JalteTo.Mobile.Core.Services;
-using GaltaDor.Resources;
 using GaltaDor.Services;
 using GaltaDor.Views;
 using Xamarin.Forms;
 using GaltaDor.Models;
 using JalteTo.Mobile.Core.Exceptions;
-using GaltaDor.Models.Enums;
 using JalteTo.Mobile.Core.Helpers;
 
 namespace GaltaDor.ViewModels
@@ -20,7 +17,7 @@ namespace GaltaDor.ViewModels
     {
         #region Private
 
-        private const string HashKey = "HASH_KEY_PLACEHOLDER";
+        private const string HashKey = Definitions.PasswordKey;
 
         private string _currentPassword;
         private string _newPassword;

@@ -2,16 +2,13 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using JalteTo.Mobile.Core.Base;
-using JalteTo.Mobile.Core.Enums;
 using JalteTo.Mobile.Core.Extensions;
 using JalteTo.Mobile.Core.Services;
-using GaltaDor.Resources;
 using GaltaDor.Services;
 using Xamarin.Forms;
 using GaltaDor.Models;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
-using GaltaDor.Models.Enums;
 
 namespace GaltaDor.ViewModels
 {
@@ -19,7 +16,7 @@ namespace GaltaDor.ViewModels
     {
         #region Private
 
-        private const string HashKey = "HASH_KEY_PLACEHOLDER";
+        private const string HashKey = Definitions.PasswordKey;
 
         private string _newPIN;
         private string _confirmPIN;

@@ -9,11 +9,9 @@ using System.Windows.Input;
 using GaltaDor.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using GaltaDor.Models.ViewModels;
+using Contact = GaltaDor.Models.Contact;
 using Plugin.Media.Abstractions;
-using JalteTo.Mobile.Core.Converters;
 using GaltaDor.Services;
-using GaltaDor.Views.Popups;
 using Rg.Plugins.Popup.Services;
 
 namespace GaltaDor.ViewModels

@@ -16,6 +16,7 @@ using GaltaDor.Models;
 using GaltaDor.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Contact = GaltaDor.Models.Contact;
 
 namespace GaltaDor.ViewModels
 {
@@ -265,7 +266,7 @@ namespace GaltaDor.ViewModels
                                                 if (lastNameField.FieldType == DocumentFieldType.String)
                                                 {
                                                     lname = lastNameField.Value.AsString();
-                                                    bcard.LastName += lname;
+                                                    bcard.LastName = lname;
 
                                                     Console.WriteLine($"  Last Name: '{lname}', with confidence {lastNameField.Confidence}");
                                                 }

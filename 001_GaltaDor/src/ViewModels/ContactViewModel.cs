@@ -191,7 +191,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                var media = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID, maxWidth: 1000, measureSize: 80);
+                var media = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID, 1000, 80);
                 if (media == null)
                 {
                     IsBusy = false;
@@ -218,7 +218,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                var media = await MediaFunctions.PickPhotoAsync_V2(App.SettingsService.LoyaltyMemberID, maxWidth: 1000, measureSize: 80);
+                var media = await MediaFunctions.PickPhotoAsync_V2(App.SettingsService.LoyaltyMemberID, 1000, 80);
                 if (media == null)
                 {
                     IsBusy = false;
@@ -241,7 +241,7 @@ namespace GaltaDor.ViewModels
         {
             try
             {
-                var allContacts = await ViewModelLocator.Resolve<IContactService>().GetItemsAsync(forceRefresh: false, filter: x => x.IsDeleted == false);
+                var allContacts = await ViewModelLocator.Resolve<IContactService>().GetItemsAsync(forceRefresh: false, whereClauses: x => x.IsDeleted == false);
                 if (allContacts != null)
                 {
                     AllContacts = allContacts.OrderBy(x => x.FullName).ToList();
@@ -451,7 +451,7 @@ namespace GaltaDor.ViewModels
 
         private async void Sync()
         {
-            if (IsBusy || Functions.IsInternetAvailable(showMessageIfNotConnected: true) == false) return;
+            if (IsBusy || Functions.IsInternetAvailable(displayMessage: true) == false) return;
 
             try
             {
@@ -481,7 +481,7 @@ namespace GaltaDor.ViewModels
                     }
 
                     // Pull down from the server
-                    var downloadSuccess = await ContactService.DownloadItemsAsync(deleteAll: true,
+                    var downloadSuccess = await ContactService.DownloadItemsAsync(clearExisting: true,
                         cancellationToken: SyncCancellationTokenSource.Token);
                     if (downloadSuccess == null)
                     {

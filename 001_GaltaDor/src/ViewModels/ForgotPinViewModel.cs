@@ -203,8 +203,8 @@ namespace GaltaDor.ViewModels
                     {
                         loyaltyMemberChangePinParameter.LoyaltyMemberGUID = loyaltyMember.GUID;
                         loyaltyMemberChangePinParameter.LoyaltyMemberID = loyaltyMember.LoyaltyMemberID;
-                        loyaltyMemberChangePinParameter.NewPinEnc = Encryption.GenerateHash(NewPIN, "<pin-hash-key>");
-                        loyaltyMemberChangePinParameter.ConfirmPinEnc = Encryption.GenerateHash(ConfirmPIN, "<pin-hash-key>");
+                        loyaltyMemberChangePinParameter.NewPinEnc = Encryption.GenerateHash(NewPIN, Definitions.PasswordKey);
+                        loyaltyMemberChangePinParameter.ConfirmPinEnc = Encryption.GenerateHash(ConfirmPIN, Definitions.PasswordKey);
 
                         LoyaltyMemberChangePinResult changePinResult = await LoyaltyMemberService.ChangePinAsync(loyaltyMemberChangePinParameter);
 

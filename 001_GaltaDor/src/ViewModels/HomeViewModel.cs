@@ -4,7 +4,6 @@ using JalteTo.Mobile.Core.Extensions;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Resources;
 using JalteTo.Mobile.Core.Services;
-using GaltaDor.Extensions;
 using Xamarin.Essentials;
 using System;
 using System.Collections.Generic;
@@ -183,7 +182,7 @@ namespace GaltaDor.ViewModels
                 // encrypt our guid to make it less visible
                 if (App.SettingsService.LoyaltyMemberGUID.Length > 0)
                 {
-                    return Encryption_V2.Encrypt(App.SettingsService.LoyaltyMemberGUID, "QR_CODE_ENCRYPTION_KEY_PLACEHOLDER");
+                    return Encryption_V2.Encrypt(App.SettingsService.LoyaltyMemberGUID, Definitions.LoyaltyMemberQrCodeEncryptionKey);
                 }
 
                 return null;

@@ -1,7 +1,6 @@
 using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
-using JalteTo.Mobile.Core.IoC;
 using JalteTo.Mobile.Core.Resources;
 using JalteTo.Mobile.Core.Services;
 using JalteTo.Mobile.Core.Validations;
@@ -11,7 +10,6 @@ using GaltaDor.Views;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Enumerations = JalteTo.Mobile.Core.Enums.Enumerations;
 
 namespace GaltaDor.ViewModels
 {
@@ -169,7 +167,7 @@ namespace GaltaDor.ViewModels
                     if (!Validate())
                         return;
 
-                    var hashedPassword = Encryption.GenerateHash(Password.Value, "PASSWORD_HASH_SALT_PLACEHOLDER");
+                    var hashedPassword = Encryption.GenerateHash(Password.Value, Definitions.PasswordKey);
 
                     App.SettingsService.Identifier = UserName.Value.Trim();
                     App.SettingsService.Password = hashedPassword;

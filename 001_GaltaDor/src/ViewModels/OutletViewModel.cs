@@ -1,13 +1,10 @@
-using JalteTo.Mobile.Controls.Behaviors;
 using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Services;
-using JalteTo.Mobile.Controls.Services;
 using System;
 using System.Linq;
 using System.Windows.Input;
-using GaltaDor.Const;
 using GaltaDor.CustomMap;
 using GaltaDor.Models;
 using GaltaDor.Services;

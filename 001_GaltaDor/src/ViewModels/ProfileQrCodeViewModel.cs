@@ -13,7 +13,7 @@ namespace GaltaDor.ViewModels
                 if (App.SettingsService.LoyaltyMemberGUID.Length > 0)
                 {
                     
-                    return Encryption_V2.Encrypt(App.SettingsService.LoyaltyMemberGUID, "QR_ENCRYPTION_KEY_PLACEHOLDER");
+                    return Encryption_V2.Encrypt(App.SettingsService.LoyaltyMemberGUID, Definitions.LoyaltyMemberQrCodeEncryptionKey);
 
                 }
 

@@ -118,8 +118,8 @@ namespace GaltaDor.ViewModels
                     IsLoading = true;
 
                     loyaltyMemberChangePinParameter = new LoyaltyMemberChangePinParameter();
-                    loyaltyMemberChangePinParameter.NewPinEnc = Encryption.GenerateHash(NewPIN, "PIN_HASH_SALT_PLACEHOLDER");
-                    loyaltyMemberChangePinParameter.ConfirmPinEnc = Encryption.GenerateHash(ConfirmPIN, "PIN_HASH_SALT_PLACEHOLDER");
+                    loyaltyMemberChangePinParameter.NewPinEnc = Encryption.GenerateHash(NewPIN, Definitions.PasswordKey);
+                    loyaltyMemberChangePinParameter.ConfirmPinEnc = Encryption.GenerateHash(ConfirmPIN, Definitions.PasswordKey);
                     loyaltyMemberChangePinParameter.LoyaltyMemberID = App.SettingsService.LoyaltyMemberID;
                     loyaltyMemberChangePinParameter.LoyaltyMemberGUID = Guid.Parse(App.SettingsService.LoyaltyMemberGUID);
 

@@ -219,7 +219,7 @@ namespace GaltaDor.ViewModels
                                         headerMessage = Translator.Translate("RESULT_SignUpDuplicateMobile");
                                     }
 
-                                    var resultPopup = new TransactionResultPopup(this, headerTitle, headerMessage, line3: null, accompanyingAnimation: false, customActions);
+                                    var resultPopup = new TransactionResultPopup(this, headerTitle, headerMessage, transactionNo: null, isValid: false, customActions);
 
                                     await NavigationService.ShowPopupAsync(resultPopup, false, true, Color.White);
                                 }

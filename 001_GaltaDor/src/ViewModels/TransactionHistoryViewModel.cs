@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using GaltaDor.Extensions;
 using GaltaDor.Services;
 using Xamarin.Forms;
 

@@ -6,7 +6,6 @@ using JalteTo.Mobile.Core.Base;
 using GaltaDor.Services;
 using GaltaDor.Models;
 using Xamarin.Forms;
-using GaltaDor.Extensions;
 using System.Runtime.CompilerServices;
 using static JalteTo.Mobile.Core.Services.CoreMessageDialog;
 using JalteTo.Mobile.Core.Services;
@@ -248,7 +247,7 @@ namespace GaltaDor.ViewModels
             try
             {
                 this.IsQrCodePopUpVisible = false;
-                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresg: forceRefresh); ;
+                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresh: forceRefresh); ;
 
                 if (vcards != null)
                 {
@@ -263,7 +262,7 @@ namespace GaltaDor.ViewModels
                     }
                 }
 
-                var mediaFileMappingResult = await ViewModelLocator.Resolve<IMediaFileMappingService>().GetItemsAsync(forceRefresg: forceRefresh);
+                var mediaFileMappingResult = await ViewModelLocator.Resolve<IMediaFileMappingService>().GetItemsAsync(forceRefresh: forceRefresh);
 
                 if (mediaFileMappingResult != null)
                 {
@@ -371,8 +370,8 @@ namespace GaltaDor.ViewModels
                 if (pickFileResult != null)
                 {
                     ShowLoading("Analyzing Image... Please Wait...");
-                    var endpoint = new Uri("https://vision-endpoint.example/");
-                    var credential = new Azure.AzureKeyCredential("<azure-vision-key>");
+                    var endpoint = new Uri(App.SettingsService.VisionEndpoint);
+                    var credential = new Azure.AzureKeyCredential(App.SettingsService.VisionKey);
 
                     // Create an Image Analysis client.
                     var client = new Azure.AI.Vision.ImageAnalysis.ImageAnalysisClient(endpoint, credential);

@@ -6,7 +6,6 @@ using System.Reflection;
 using TinyIoC;
 using Xamarin.Forms;
 using JalteTo.Mobile.Core.Exceptions;
-using GaltaDor.ViewModels.Popups;
 using GaltaDor.Services;
 
 namespace GaltaDor.ViewModels
@@ -38,6 +37,7 @@ namespace GaltaDor.ViewModels
                                                                         , typeof(ContactScanResultViewModel)
                                                                         , typeof(PopupLoadingViewModel)
                                                                         , typeof(MediaImageViewModel)
+                                                                        , typeof(CameraPictureViewModel)
         };
 
         private static TinyIoCContainer _container;

@@ -1,6 +1,5 @@
 using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Exceptions;
-using GaltaDor.Views.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

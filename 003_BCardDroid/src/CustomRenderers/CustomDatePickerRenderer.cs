@@ -4,6 +4,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomDatePicker), typeof(BCard.Droid.CustomRenderers.CustomDatePickerRenderer))]
+
 namespace BCard.Droid.CustomRenderers
 {
     /// <summary>

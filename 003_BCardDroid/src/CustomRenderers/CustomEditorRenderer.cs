@@ -5,6 +5,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomEditor), typeof(BCard.Droid.CustomRenderers.CustomEditorRenderer))]
+
 namespace BCard.Droid.CustomRenderers
 {
     /// <summary>

@@ -8,6 +8,8 @@ using Android.Views;
 using JalteTo.Mobile.Controls;
 using Rectangle = Xamarin.Forms.Rectangle;
 
+[assembly: ExportRenderer(typeof(CustomNavigationPage), typeof(BCard.Droid.CustomRenderers.CustomNavigationPageRenderer))]
+
 namespace BCard.Droid.CustomRenderers
 {
     public class CustomNavigationPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer

@@ -10,6 +10,8 @@ using Xamarin.Forms.Internals;
 using Android.Graphics.Drawables;
 using Android.Content.Res;
 
+[assembly: ExportRenderer(typeof(CustomPicker), typeof(BCard.Droid.CustomRenderers.CustomPickerRenderer))]
+
 namespace BCard.Droid.CustomRenderers
 {
     public class CustomPickerRenderer : PickerRenderer

@@ -2,6 +2,8 @@ using System;
 using JalteTo.Mobile.Core.Database;
 using JalteTo.Mobile.Core.Exceptions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BCard.Droid.Dependencies.DatabasePathService))]
+
 namespace BCard.Droid.Dependencies
 {
     public class DatabasePathService : IDatabasePathService

@@ -2,6 +2,8 @@ using System.IO;
 using Android.Graphics;
 using GaltaDor.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BCard.Droid.Dependencies.ImageService))]
+
 namespace BCard.Droid.Dependencies
 {
     public class ImageService : IImageService

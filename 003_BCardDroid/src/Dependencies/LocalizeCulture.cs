@@ -4,6 +4,8 @@ using System.Globalization;
 using System.Threading;
 using JalteTo.Mobile.Core.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BCard.Droid.Dependencies.LocalizeCulture))]
+
 namespace BCard.Droid.Dependencies
 {
     public class LocalizeCulture : ILocalizeCulture

@@ -9,6 +9,8 @@ using Java.Interop;
 using GaltaDor.Models;
 using GaltaDor.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BCard.Droid.Dependencies.PhoneContactService))]
+
 namespace BCard.Droid.Dependencies
 {
     public class PhoneContactService : IPhoneContactService

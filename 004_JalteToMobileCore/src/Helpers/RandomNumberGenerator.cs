@@ -1,5 +1,4 @@
 using System.Text;
-using PCLCrypto;
 
 namespace JalteTo.Mobile.Core.Helpers
 {
@@ -7,7 +6,10 @@ namespace JalteTo.Mobile.Core.Helpers
     {
         public static string CreateUniqueId(int length = 64)
         {
-            return ByteArrayToString(WinRTCrypto.CryptographicBuffer.GenerateRandom(length));
+            var bytes = new byte[length];
+            using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                rng.GetBytes(bytes);
+            return ByteArrayToString(bytes);
         }
 
         private static string ByteArrayToString(byte[] array)

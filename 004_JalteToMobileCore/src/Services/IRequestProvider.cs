@@ -18,16 +18,16 @@ namespace JalteTo.Mobile.Core.Services
         /// Returns the raw HttpResponseMessage instead of a deserialized result, and takes no
         /// cancellation token.
         /// </summary>
-        Task<HttpResponseMessage> PostAsync(string uri, object data, string header = "", bool requireToken = true);
+        Task<HttpResponseMessage> PostAsync(string uri, object data, string header = "", bool requireToken = true, bool canShowToast = true);
 
-        Task<TResult> PostAsync<TResult, TParameter>(string uri, TParameter data, string header = "", bool requireToken = true);
+        Task<TResult> PostAsync<TResult, TParameter>(string uri, TParameter data, string header = "", bool requireToken = true, bool canShowToast = true);
 
         Task<TResult> PostAsync<TResult>(string uri, string data, string clientId, string clientSecret, bool requireToken = true);
 
         /// <summary>
         /// The sent data has type TResult, so the request and result types match.
         /// </summary>
-        Task<TResult> PutAsync<TResult>(string uri, TResult data, string header = "", bool requireToken = true);
+        Task<TResult> PutAsync<TResult>(string uri, TResult data, string header = "", bool requireToken = true, bool canShowToast = true);
 
         Task DeleteAsync(string uri, bool requireToken = true);
     }

@@ -1,0 +1,145 @@
+using JalteTo.Mobile.Core.Helpers;
+using JalteTo.Mobile.Core.Services;
+using JalteTo.Mobile.Core.Validations;
+using System;
+using System.Globalization;
+using System.Reflection;
+using TinyIoC;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace GaltaDor.Tests
+{
+    public class CoreTests
+    {
+        #region Helpers
+
+        public interface IClock { }
+        public class Clock : IClock { }
+        public class Greeter
+        {
+            public Greeter(IClock clock) { Clock = clock; }
+            public Greeter() { }
+            public IClock Clock { get; }
+        }
+
+        private class EnglishCulture : ILocalizeCulture
+        {
+            public CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
+            public void SetLocale(CultureInfo ci) { }
+        }
+
+        /// <summary>
+        /// The least of Xamarin.Forms' platform services that DependencyService needs: the assemblies
+        /// to scan. Left alone when a phone stand-in has already given its own.
+        /// </summary>
+        public class TestPlatformServices : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "GetAssemblies": return AppDomain.CurrentDomain.GetAssemblies();
+                    case "get_RuntimePlatform": return "Test";
+                    case "BeginInvokeOnMainThread": ((Action)args[0])(); return null;
+                    default: return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+                }
+            }
+        }
+
+        private static void EnsureLocalizeCulture()
+        {
+            try
+            {
+                _ = Device.PlatformServices;
+            }
+            catch (InvalidOperationException)
+            {
+                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, TestPlatformServices>();
+            }
+
+            if (DependencyService.Get<ILocalizeCulture>() == null)
+            {
+                DependencyService.RegisterSingleton<ILocalizeCulture>(new EnglishCulture());
+            }
+        }
+
+        #endregion
+
+        [Fact]
+        public void HashIsKeyedAndDeterministic()
+        {
+            var hash = Encryption.GenerateHash("1234", "key-a");
+
+            Assert.Equal(hash, Encryption.GenerateHash("1234", "key-a"));
+            Assert.NotEqual(hash, Encryption.GenerateHash("1234", "key-b"));
+            Assert.NotEqual(hash, Encryption.GenerateHash("1235", "key-a"));
+        }
+
+        [Fact]
+        public void EncryptionRoundTrips()
+        {
+            var guid = Guid.NewGuid().ToString();
+            var encrypted = Encryption_V2.Encrypt(guid, "qr-key");
+
+            Assert.DoesNotContain(guid, encrypted);
+            Assert.Equal(guid, Encryption_V2.Decrypt(encrypted, "qr-key"));
+        }
+
+        [Fact]
+        public void EmptyValueFailsWithItsMessage()
+        {
+            var userName = new ValidatableObject<string>();
+            userName.Validations.Add(new IsNotNullOrEmptyRule<string> { ValidationMessage = "A username is required." });
+
+            userName.Value = "";
+            Assert.False(userName.Validate());
+            Assert.False(userName.IsValid);
+            Assert.Equal(new[] { "A username is required." }, userName.Errors);
+
+            userName.Value = "member@example.com";
+            Assert.True(userName.Validate());
+            Assert.Empty(userName.Errors);
+        }
+
+        [Fact]
+        public void TranslatorGivesEnglishText()
+        {
+            EnsureLocalizeCulture();
+
+            Assert.Equal("Something went wrong, Please try again.", Translator.Translate("MSG_ErrorOccured"));
+            Assert.Equal("Privacy Policy & Terms and Conditions", Translator.Translate("IsAgree_PrivacyPolicyTermsAndConditions"));
+            Assert.Equal("", Translator.Translate("NoSuchKey"));
+        }
+
+        [Fact]
+        public void ContainerResolvesSingletonsDependenciesAndUnregisteredClasses()
+        {
+            var container = new TinyIoCContainer();
+            container.Register<IClock, Clock>();
+            container.Register(typeof(Greeter)).AsSingleton();
+
+            var greeter = container.Resolve<Greeter>();
+            Assert.Same(greeter, container.Resolve(typeof(Greeter)));
+            Assert.Same(container.Resolve<IClock>(), greeter.Clock);
+
+            // Not registered: built on demand, a new one each time.
+            Assert.NotSame(container.Resolve<Clock>(), container.Resolve<Clock>());
+        }
+
+        [Fact]
+        public void UnregisterGivesANewInstance()
+        {
+            var container = new TinyIoCContainer();
+            container.Register(typeof(Greeter)).AsSingleton();
+            var first = container.Resolve<Greeter>();
+
+            Assert.True(container.Unregister(typeof(Greeter)));
+            Assert.False(container.Unregister(typeof(Greeter)));
+            container.Register(typeof(Greeter)).AsSingleton();
+
+            Assert.NotSame(first, container.Resolve<Greeter>());
+        }
+    }
+}
