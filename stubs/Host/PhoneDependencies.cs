@@ -64,7 +64,7 @@ namespace GaltaDor.Host
     {
         public static string ContactsDirectory => Path.Combine(Phone.DataDirectory, "contacts");
 
-        public bool SaveContactToPhone(Contact contact)
+        public bool SaveContactToPhone(GaltaDor.Models.Contact contact)
         {
             try
             {

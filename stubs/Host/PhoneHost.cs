@@ -88,7 +88,7 @@ namespace GaltaDor.Host
         }
     }
 
-    public sealed partial class PhoneHost
+    public sealed partial class PhoneHost : IDisposable
     {
         #region Fields
 
@@ -104,6 +104,8 @@ namespace GaltaDor.Host
         private string _lastPrinted;
         private int _printCount;
         private bool _sleeping;
+        private string _lastDrawError;
+        private System.Diagnostics.TraceListener _log;
 
         #endregion
 
@@ -194,7 +196,8 @@ namespace GaltaDor.Host
             // The phone's log (Android's logcat): what the app writes to Debug and Trace.
             System.IO.Directory.CreateDirectory(Phone.DataDirectory);
             var log = new System.IO.StreamWriter(System.IO.Path.Combine(Phone.DataDirectory, "logcat.txt"), true) { AutoFlush = true };
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(log));
+            _log = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(_log);
 
             MainThread = new PhoneMainThread();
             MainThread.UnhandledException += OnUnhandledException;
@@ -216,6 +219,50 @@ namespace GaltaDor.Host
 
             WaitIdleAsync().GetAwaiter().GetResult();
         }
+
+        /// <summary>Turns the phone off: the app goes to sleep and the phone stops listening (so that another phone can start in this process).</summary>
+        public void Stop()
+        {
+            if (MainThread == null)
+            {
+                return;
+            }
+            MainThread.Invoke(() =>
+            {
+                if (!HasQuit)
+                {
+                    HasQuit = true;
+                    Application.Current?.SendSleep();
+                }
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+                if (UserDialogs.Instance is UserDialogsImpl userDialogs)
+                {
+                    userDialogs.Toasted -= OnToasted;
+                    userDialogs.LoadingChanged -= Wake;
+                }
+                PopupNavigation.Instance.Pushed -= OnPopupsChanged;
+                PopupNavigation.Instance.Popped -= OnPopupsChanged;
+            });
+            MainThread.Drained -= OnDrained;
+            MainThread.Stop();
+            System.Diagnostics.Trace.Listeners.Remove(_log);
+            _log.Dispose();
+        }
+
+        public void Dispose() => Stop();
+
+        private void OnToasted(ToastConfig toast)
+        {
+            lock (_lock)
+            {
+                _toasts.Add(toast.Message);
+            }
+            Wake();
+        }
+
+        private void OnPopupsChanged(object sender, Rg.Plugins.Popup.Pages.PopupPage page) => Wake();
 
         private void SubscribeDialogs()
         {
@@ -320,18 +367,11 @@ namespace GaltaDor.Host
 
             if (UserDialogs.Instance is UserDialogsImpl userDialogs)
             {
-                userDialogs.Toasted += toast =>
-                {
-                    lock (_lock)
-                    {
-                        _toasts.Add(toast.Message);
-                    }
-                    Wake();
-                };
+                userDialogs.Toasted += OnToasted;
                 userDialogs.LoadingChanged += Wake;
             }
-            PopupNavigation.Instance.Pushed += (sender, page) => Wake();
-            PopupNavigation.Instance.Popped += (sender, page) => Wake();
+            PopupNavigation.Instance.Pushed += OnPopupsChanged;
+            PopupNavigation.Instance.Popped += OnPopupsChanged;
         }
 
         private static bool Matches(string text, string button, int index)
@@ -368,7 +408,16 @@ namespace GaltaDor.Host
         {
             MainThread.Invoke(() =>
             {
-                var screen = Render();
+                PhoneScreen screen;
+                try
+                {
+                    screen = Render();
+                }
+                catch (Exception ex)
+                {
+                    Output("(the screen cannot be drawn: " + ex.Message + ")");
+                    return;
+                }
                 if (force || screen.Text != _lastPrinted)
                 {
                     _lastPrinted = screen.Text;
@@ -394,15 +443,28 @@ namespace GaltaDor.Host
 
         private void OnDrained()
         {
-            UpdateVisiblePages();
-            if (AutoPrint)
+            try
             {
-                var screen = Render();
-                if (screen.Text != _lastPrinted)
+                UpdateVisiblePages();
+                if (AutoPrint && !HasQuit)
                 {
-                    _lastPrinted = screen.Text;
-                    _printCount++;
-                    Output(Environment.NewLine + screen.Text);
+                    var screen = Render();
+                    if (screen.Text != _lastPrinted)
+                    {
+                        _lastPrinted = screen.Text;
+                        _printCount++;
+                        Output(Environment.NewLine + screen.Text);
+                    }
+                }
+                _lastDrawError = null;
+            }
+            catch (Exception ex)
+            {
+                // A page that cannot be drawn is reported once, not on every pass.
+                if (_lastDrawError != ex.Message)
+                {
+                    _lastDrawError = ex.Message;
+                    OnUnhandledException(ex);
                 }
             }
         }
@@ -746,6 +808,11 @@ namespace GaltaDor.Host
 
         private void SelectTab(string name)
         {
+            if (Dialogs.Count > 0)
+            {
+                Say("(a dialog is open: answer it or press back)");
+                return;
+            }
             var screen = _lastScreen ?? Render();
             var tab = screen.Actions.FirstOrDefault(a => a.TabName != null && string.Equals(a.TabName.Trim(), name.Trim(), StringComparison.CurrentCultureIgnoreCase));
             if (tab == null)

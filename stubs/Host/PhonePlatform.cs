@@ -39,6 +39,7 @@ namespace GaltaDor.Host
         private readonly Thread _thread;
         private int _operations;
         private bool _running;
+        private bool _stopped;
         private DateTime _lastWork = DateTime.UtcNow;
 
         #endregion
@@ -145,6 +146,12 @@ namespace GaltaDor.Host
             return RunningOperations == 0 || waitingForUser;
         }
 
+        /// <summary>Ends the thread once the work queued so far has run.</summary>
+        public void Stop()
+        {
+            Post(() => _stopped = true);
+        }
+
         internal void OperationStarted() => Interlocked.Increment(ref _operations);
 
         internal void OperationCompleted() => Interlocked.Decrement(ref _operations);
@@ -153,7 +160,7 @@ namespace GaltaDor.Host
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(SynchronizationContext);
 
-            while (true)
+            while (!_stopped)
             {
                 Action next = null;
                 PhoneTimer timer = null;
@@ -615,6 +622,9 @@ namespace GaltaDor.Host
             Registrar.RegisterAll(new Type[0]);
         }
 
+        // The folder of .NET's own assemblies, whose references need no loading.
+        private static readonly string RuntimeEnvironment = Path.GetDirectoryName(typeof(object).Assembly.Location);
+
         private static void LoadReferencedAssemblies(Assembly assembly, HashSet<string> seen)
         {
             foreach (var name in assembly.GetReferencedAssemblies())
@@ -625,7 +635,11 @@ namespace GaltaDor.Host
                 }
                 try
                 {
-                    LoadReferencedAssemblies(Assembly.Load(name), seen);
+                    var referenced = Assembly.Load(name);
+                    if (!referenced.Location.StartsWith(RuntimeEnvironment, StringComparison.Ordinal))
+                    {
+                        LoadReferencedAssemblies(referenced, seen);
+                    }
                 }
                 catch (Exception)
                 {

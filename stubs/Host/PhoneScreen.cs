@@ -384,8 +384,11 @@ namespace GaltaDor.Host
             switch (element)
             {
                 case Label label:
-                    RenderLeaf(label, LabelText(label), indent);
-                    return;
+                    {
+                        var text = LabelText(label);
+                        RenderLeaf(label, string.IsNullOrEmpty(text) && TapOf(label) != null ? IconText(label.Text) : text, indent);
+                        return;
+                    }
 
                 case Button button:
                     {
@@ -486,7 +489,7 @@ namespace GaltaDor.Host
                     return;
 
                 case Image image:
-                    RenderLeaf(image, "image: " + ImageText(image.Source), indent);
+                    RenderLeaf(image, image.Source == null ? "" : "image: " + ImageText(image.Source), indent);
                     return;
 
                 case GoogleMap map:
@@ -1065,6 +1068,16 @@ namespace GaltaDor.Host
             return builder.ToString().Trim();
         }
 
+        /// <summary>An icon-font glyph, named by its code point (the phone has no font to draw it).</summary>
+        private static string IconText(string glyph)
+        {
+            if (string.IsNullOrEmpty(glyph))
+            {
+                return "(icon)";
+            }
+            return "(icon " + char.ConvertToUtf32(glyph, 0).ToString("X4") + ")";
+        }
+
         private static string ImageText(ImageSource source)
         {
             switch (source)
@@ -1076,7 +1089,7 @@ namespace GaltaDor.Host
                 case UriImageSource uri:
                     return uri.Uri?.ToString();
                 case FontImageSource font:
-                    return "(icon)";
+                    return IconText(font.Glyph);
                 case StreamImageSource _:
                     return "(picture)";
                 default:
