@@ -22,9 +22,6 @@ namespace GaltaDor.Host
     {
         #region Constant Fields
 
-        private const string TermsAndConditionsURL = "";
-        private const string PrivacyPolicyURL = "";
-
         private const string TenantGUID = "00000000-0000-0000-0000-000000000000";
 
         #endregion

@@ -395,7 +395,7 @@ namespace GaltaDor.Host
                         var text = Clean(TransformText(button.Text, button.TextTransform));
                         if (string.IsNullOrEmpty(text))
                         {
-                            text = ImageText(button.ImageSource);
+                            text = button.ImageSource == null ? "(button)" : ImageText(button.ImageSource);
                         }
                         AddAction(indent, "[ " + text + " ]" + Disabled(button), button,
                             tap: () => Enabled(button, () => { button.SendPressed(); button.SendReleased(); button.SendClicked(); }),
@@ -404,7 +404,7 @@ namespace GaltaDor.Host
                     }
 
                 case ImageButton imageButton:
-                    AddAction(indent, "[ " + ImageText(imageButton.Source) + " ]" + Disabled(imageButton), imageButton,
+                    AddAction(indent, "[ " + (imageButton.Source == null ? "(button)" : ImageText(imageButton.Source)) + " ]" + Disabled(imageButton), imageButton,
                         tap: () => Enabled(imageButton, () => { imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); }),
                         longPress: TouchLongPress(imageButton));
                     return;
