@@ -204,7 +204,9 @@ namespace GaltaDor.Api
                 }
             });
 
-            // Route 2: sign-out. A status other than active closes the session and revokes the presented token.
+            // Route 2: sign-out. A status other than active closes the session and takes the member off the presented
+            // token (and the sign-in's): member routes answer 401 to it, while it still passes as the app's client token,
+            // with which the app removes its device installation right after (SettingsService.Logout).
             api.MapPut("api/LoyaltyMemberSession", (HttpContext c, Session body, Store store) =>
             {
                 lock (store.Gate)
@@ -216,8 +218,8 @@ namespace GaltaDor.Api
                     {
                         session.StatusID = body.StatusID;
                         session.LogoutDate = DateTimeOffset.Now;
-                        CallerToken(c).Revoked = true;
-                        if (store.Tokens.TryGetValue(session.Token, out var loginToken)) loginToken.Revoked = true;
+                        CallerToken(c).Account = null;
+                        if (store.Tokens.TryGetValue(session.Token, out var loginToken)) loginToken.Account = null;
                         Console.WriteLine($"Sign-out: {me.Member.Email} (session {g})");
                     }
                     return Results.Ok(session);

@@ -503,6 +503,11 @@ namespace GaltaDor.Host
                 case BoxView _:
                     return;
 
+                case Xamarin.Forms.Shapes.Ellipse dot:
+                    // A filled circle marks something (an unread alert).
+                    RenderLeaf(dot, "(dot)", indent);
+                    return;
+
                 case ListView listView:
                     RenderListView(listView, indent);
                     return;
@@ -677,6 +682,12 @@ namespace GaltaDor.Host
                     AddAction(indent, "(item " + (carouselView.Position + 1) + " of " + items.Count + "; pick N <number> swipes)", carouselView,
                         pick: text => carouselView.Position = int.Parse(text) - 1);
                 }
+            }
+
+            // Scrolling to the end of a list that loads more: its renderer reports the remaining-items threshold.
+            if (itemsView.RemainingItemsThreshold >= 0 && items.Count > 0)
+            {
+                AddAction(indent, "(end of the list: tap to scroll on)", itemsView, tap: itemsView.SendRemainingItemsThresholdReached);
             }
 
             // Views of items that left the list are recycled.

@@ -175,12 +175,10 @@ namespace GaltaDor.ViewModels
 
                 if (networkAccess == NetworkAccess.Internet)
                 {
-                    if (CurrentNetworkAccess != NetworkAccess.Internet)
+                    // Unknown is the state before the first reading (the constructor's call): online then is no news.
+                    if (CurrentNetworkAccess != NetworkAccess.Internet && CurrentNetworkAccess != NetworkAccess.Unknown)
                     {
-                        if (CurrentNetworkAccess == NetworkAccess.Unknown)
-                            MessageDialog.Toast(Translator.Translate("TOAST_YouAreOffline"));
-                        else
-                            MessageDialog.Toast(Translator.Translate("TOAST_BackOnline"));
+                        MessageDialog.Toast(Translator.Translate("TOAST_BackOnline"));
                     }
                 }
                 else
