@@ -189,7 +189,7 @@ namespace GaltaDor.ViewModels
 
                 if (loyaltyMember == null)
                 {
-                    CoreMessageDialog.Show(Translator.Translate("EmailUserAccountNotFound"), "", "OK");
+                    CoreMessageDialog.Show(string.Format(Translator.Translate("EmailUserAccountNotFound"), Email.Trim()), "", "OK");
                     return;
                 }
                 else if (loyaltyMember.SystemStatusID == (int)Enumerations.SystemStatus.RequireApproval)
@@ -347,7 +347,7 @@ namespace GaltaDor.ViewModels
                             if (loyaltyMemberChangePinResult != null && loyaltyMemberChangePinResult.IsSuccessful)
                             {
                                 //Confirm
-                                await CoreMessageDialog.ShowAsync(Translator.Translate("MSG_PinSentByMail"), Translator.Translate("MSG_PinSentByMail_Title"), "OK");
+                                await CoreMessageDialog.ShowAsync(string.Format(Translator.Translate("MSG_PinSentByMail"), loyaltyMember.Email), Translator.Translate("MSG_PinSentByMail_Title"), "OK");
 
                                 ResetFiels();
 

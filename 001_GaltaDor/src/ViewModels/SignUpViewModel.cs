@@ -324,7 +324,7 @@ namespace GaltaDor.ViewModels
                         }
                         if (LoyaltyMemberSignup.Email.IsValidEmail() == false)
                         {
-                            CoreMessageDialog.Show(LoyaltyMemberSignup.Email + " " + Translator.Translate("IsInvalidEmail"), Translator.Translate("Invalid"), "OK");
+                            CoreMessageDialog.Show(string.Format(Translator.Translate("IsInvalidEmail"), LoyaltyMemberSignup.Email), Translator.Translate("Invalid"), "OK");
                             return false;
                         }
                         if (LoyaltyMemberSignup.FirstName.EmptyIfNull().Length <= 0)
