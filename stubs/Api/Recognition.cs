@@ -355,7 +355,8 @@ namespace GaltaDor.Api
                 ["keyValuePairs"] = new JsonArray(),
                 ["styles"] = new JsonArray(),
                 ["languages"] = new JsonArray(),
-                ["documents"] = new JsonArray(new JsonObject
+                // A picture in which no business-card field was found holds no document.
+                ["documents"] = fields.Count == 0 ? new JsonArray() : new JsonArray(new JsonObject
                 {
                     ["docType"] = "businessCard",
                     ["boundingRegions"] = new JsonArray(new JsonObject { ["pageNumber"] = 1, ["polygon"] = Polygon(0, 0, page.Width, page.Height) }),

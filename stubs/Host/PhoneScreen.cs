@@ -386,7 +386,8 @@ namespace GaltaDor.Host
                 case Label label:
                     {
                         var text = LabelText(label);
-                        RenderLeaf(label, string.IsNullOrEmpty(text) && TapOf(label) != null ? IconText(label.Text) : text, indent);
+                        // A label of only an icon glyph (e.g. a contact's not-synced mark) is named by its code point.
+                        RenderLeaf(label, string.IsNullOrEmpty(text) && (TapOf(label) != null || !string.IsNullOrWhiteSpace(label.Text)) ? IconText(label.Text) : text, indent);
                         return;
                     }
 

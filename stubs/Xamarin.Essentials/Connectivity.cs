@@ -1,5 +1,5 @@
 // Stand-in for the NuGet package Xamarin.Essentials (the phone's build of it): Connectivity. The phone is online
-// (the servers stand-in is reached over loopback), so its network access stays Internet.
+// (the servers stand-in is reached over loopback), so its network access is Internet unless switched off.
 using System;
 using System.Collections.Generic;
 
@@ -40,7 +40,8 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        /// <summary>The phone's network switch: Internet unless turned off (tests set None to try the offline paths).</summary>
+        public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
 
         /// <summary>Never raised: the phone's connection does not change.</summary>
 #pragma warning disable CS0067

@@ -16,15 +16,9 @@ namespace GaltaDor.Tests
     {
         public ControlsTests()
         {
-            // Controls need Xamarin.Forms' platform services; the core tests' stand-in serves.
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
-            }
+            // Controls need Xamarin.Forms' platform services; the core tests' stand-in serves (also after an
+            // earlier test's phone, whose stopped main thread no longer runs what is posted to it).
+            Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
         }
 
         private class Item : BaseModel
