@@ -82,11 +82,6 @@ namespace GaltaDor.Host
             App.SettingsService.DocumentIntelligenceEndpoint = Options.Api;
             App.SettingsService.VisionEndpoint = Options.Api;
 
-            // MainActivity's TermsAndConditionsURL and PrivacyPolicyURL (empty there, so the links stay hidden):
-            // here the pages the app's Definitions name, so sign-up and About show their links.
-            App.SettingsService.UrlTermsAndConditions = Definitions.UrlTermsAndConditions;
-            App.SettingsService.UrlPrivacyPolicy = Definitions.UrlPrivacyPolicy;
-
             Application.SetCurrentApplication(app);
         }
 

@@ -7,11 +7,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using api::GaltaDor.Api;
 using GaltaDor.Host;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 #endregion
@@ -70,6 +73,8 @@ namespace GaltaDor.Tests
         public async ValueTask DisposeAsync()
         {
             Phone?.Stop();
+            // The tests that follow without a phone get Xamarin.Forms' platform back, not the stopped phone's.
+            Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
             await Api.StopAsync();
             await Api.DisposeAsync();
             try { Directory.Delete(DataDirectory, true); } catch (IOException) { }
