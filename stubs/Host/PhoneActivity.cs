@@ -73,6 +73,8 @@ namespace GaltaDor.Host
 
             // LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", false, true)),
             // with the module chosen on the command line.
+            // A new process has no view models yet: those (singletons) of an earlier phone in this process go.
+            ViewModelLocator.CleanupAllViewModels();
             bool isModuleLoyalty = Options.Loyalty;
             bool isModuleBcard = !Options.Loyalty;
             var app = new GaltaDor.App("DefaultTheme", TenantGUID, isModuleLoyalty ? "Loyalty.png" : "", "", isModuleLoyalty, isModuleBcard);

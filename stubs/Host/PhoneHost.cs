@@ -247,6 +247,8 @@ namespace GaltaDor.Host
             });
             MainThread.Drained -= OnDrained;
             MainThread.Stop();
+            // Xamarin.Forms without a platform again, as before Forms.Init (code of this process that runs after the phone gets none of the stopped phone's).
+            Device.PlatformServices = null;
             System.Diagnostics.Trace.Listeners.Remove(_log);
             _log.Dispose();
         }

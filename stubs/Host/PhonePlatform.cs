@@ -210,11 +210,10 @@ namespace GaltaDor.Host
                 bool drained;
                 lock (_lock)
                 {
-                    _running = false;
-                    _lastWork = DateTime.UtcNow;
                     drained = _queue.Count == 0;
                 }
 
+                // Still running while the drained hook builds and shows pages (a page's first build can outlast the quiet time).
                 if (drained)
                 {
                     try
@@ -225,6 +224,12 @@ namespace GaltaDor.Host
                     {
                         Console.Error.WriteLine("phone: " + ex);
                     }
+                }
+
+                lock (_lock)
+                {
+                    _running = false;
+                    _lastWork = DateTime.UtcNow;
                 }
             }
         }

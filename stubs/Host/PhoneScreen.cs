@@ -686,6 +686,12 @@ namespace GaltaDor.Host
                 views.Remove(gone);
             }
 
+            if (itemsView.RemainingItemsThreshold >= 0 && items.Count > 0)
+            {
+                // The user scrolls to the end: the view is within its threshold of the last item and asks for more.
+                AddAction(indent, "(scroll to the end)", itemsView, tap: itemsView.SendRemainingItemsThresholdReached);
+            }
+
             if (itemsView is StructuredItemsView structuredFooter)
             {
                 RenderSupplementary(itemsView, structuredFooter.Footer, structuredFooter.FooterTemplate, indent);

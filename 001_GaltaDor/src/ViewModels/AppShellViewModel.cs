@@ -177,9 +177,8 @@ namespace GaltaDor.ViewModels
                 {
                     if (CurrentNetworkAccess != NetworkAccess.Internet)
                     {
-                        if (CurrentNetworkAccess == NetworkAccess.Unknown)
-                            MessageDialog.Toast(Translator.Translate("TOAST_YouAreOffline"));
-                        else
+                        // Unknown before: the first report, at start; an app that starts online has nothing to tell
+                        if (CurrentNetworkAccess != NetworkAccess.Unknown)
                             MessageDialog.Toast(Translator.Translate("TOAST_BackOnline"));
                     }
                 }

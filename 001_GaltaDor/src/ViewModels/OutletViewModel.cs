@@ -34,7 +34,8 @@ namespace GaltaDor.ViewModels
                     if (value != null)
                     {
                         List<CustomMapPin> pins = new List<CustomMapPin>();
-                        foreach (Outlet item in value)
+                        // an outlet without GPS location gets no pin (Position.Value would throw)
+                        foreach (Outlet item in value.Where(x => x.Position != null))
                         {
                             CustomMapPin pin = new CustomMapPin()
                             {
@@ -174,7 +175,8 @@ namespace GaltaDor.ViewModels
 
         public async void LoadOutlets()
         {
-            if (IsBusy || !Functions.IsInternetAvailable(false))
+            // ViewModelBase's constructor runs OnConnectivityChanged before OutletService is set.
+            if (IsBusy || OutletService == null || !Functions.IsInternetAvailable(false))
                 return;
 
             try

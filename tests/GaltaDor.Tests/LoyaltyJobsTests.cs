@@ -1,0 +1,250 @@
+extern alias api;
+
+#region using
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using api::GaltaDor.Api;
+using JalteTo.Mobile.Core.Helpers;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+using ZXing.Net.Mobile.Forms;
+using ZXing.QrCode;
+
+#endregion
+
+namespace GaltaDor.Tests
+{
+    /// <summary>Issue 12, the loyalty module's jobs: home, transaction history, member QR code, outlets.</summary>
+    public class LoyaltyJobsTests
+    {
+        #region Helpers
+
+        private static async Task<PhoneFixture> SignedInAsync()
+        {
+            var f = await PhoneFixture.StartAsync(loyalty: true);
+            await f.Act("type", "Email or Mobile", "priya.ramsamy@example.com");
+            await f.Phone.Run("type 2 2468");
+            await f.Act("tap", "Sig In");
+            return f;
+        }
+
+        private static Account Priya(PhoneFixture f) => f.Store.FindByEmail("priya.ramsamy@example.com");
+
+        private static List<string> Newest(PhoneFixture f)
+        {
+            lock (f.Store.Gate)
+            {
+                return Priya(f).Transactions.OrderByDescending(t => t.TransactionDate).Select(t => t.TransactionNo).ToList();
+            }
+        }
+
+        private static void AddTransaction(PhoneFixture f, decimal amount)
+        {
+            lock (f.Store.Gate)
+            {
+                Priya(f).Transactions.Add(new Transaction { TransactionNo = "TRX-NEW-00001", TransactionDate = DateTimeOffset.Now, Amount = amount, InvoiceAmount = 1000m, OutletDescription = "Caudan Waterfront Store" });
+            }
+        }
+
+        private static List<string> Numbers(string screen) => Regex.Matches(screen, @"TRX-\S+").Select(m => m.Value).ToList();
+
+        private static T OnPage<T>(PhoneFixture f, Func<Page, T> what)
+        {
+            var page = f.Phone.CurrentScreen().Page;
+            return f.Phone.MainThread.Invoke(() => what(page));
+        }
+
+        private static async Task OpenOutletsAsync(PhoneFixture f)
+        {
+            f.Screen(); // the user sees the tabs
+            await f.Phone.Run("tab Outlets");
+        }
+
+        /// <summary>What a scanner reads from the drawn code (with white paper around it).</summary>
+        private static string Scan(BitMatrix matrix)
+        {
+            const int border = 10;
+            int width = matrix.Width + 2 * border, height = matrix.Height + 2 * border;
+            var pixels = Enumerable.Repeat((byte)255, width * height).ToArray();
+            for (int y = 0; y < matrix.Height; y++)
+                for (int x = 0; x < matrix.Width; x++)
+                    if (matrix[x, y]) pixels[(y + border) * width + x + border] = 0;
+            var source = new RGBLuminanceSource(pixels, width, height, RGBLuminanceSource.BitmapFormat.Gray8);
+            return new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(source)))?.Text;
+        }
+
+        #endregion
+
+        [Fact]
+        public async Task HomeShowsMemberWalletAndLastFiveTransactionsAndRefreshes()
+        {
+            await using var f = await SignedInAsync();
+            var screen = f.Screen();
+            List<Transaction> newest;
+            lock (f.Store.Gate)
+            {
+                newest = Priya(f).Transactions.OrderByDescending(t => t.TransactionDate).ToList();
+                Assert.Contains("Rs. " + Priya(f).Balance.ToString("N2"), screen);
+            }
+            Assert.Contains("(HomeView)", screen);
+            Assert.Contains("Hello ,\n  Priya Ramsamy", screen);
+            Assert.Equal(newest.Take(5).Select(t => t.TransactionNo), Numbers(screen));
+            foreach (var t in newest.Take(5))
+            {
+                Assert.Contains($"{t.OutletDescription}\n  {t.TransactionNo} | Rs {t.InvoiceAmount:N2}\n  {t.TransactionDate.ToLocalTime():dd MMM yyyy HH:mm}\n  {(t.Amount >= 0 ? "+" : "-")} Rs {Math.Abs(t.Amount):N2}", screen);
+            }
+
+            // earnings in green, redemptions in the label colour
+            var labelColour = f.Phone.MainThread.Invoke(() => (Color)Application.Current.Resources["LabelColor"]);
+            var amounts = OnPage(f, page => page.Descendants().OfType<Label>().Where(l => Regex.IsMatch(l.Text ?? "", @"^[+-] Rs ")).Select(l => (l.Text, l.TextColor)).ToList());
+            Assert.Equal(5, amounts.Count);
+            Assert.Contains(amounts, a => a.Text[0] == '-');
+            Assert.All(amounts, a => Assert.Equal(a.Text[0] == '+' ? Color.Green : labelColour, a.TextColor));
+
+            // pull to refresh: a new redemption comes first; a wallet the server does not know shows "Rs. ??"
+            AddTransaction(f, -20m);
+            lock (f.Store.Gate) Priya(f).WalletBalanceID = 0;
+            await f.Act("refresh", "(pull to refresh)");
+            screen = f.Screen();
+            Assert.Equal(new[] { "TRX-NEW-00001" }.Concat(newest.Take(4).Select(t => t.TransactionNo)), Numbers(screen));
+            Assert.Contains("- Rs 20.00", screen);
+            Assert.Contains("Rs. ??", screen);
+        }
+
+        [Fact]
+        public async Task ViewAllShowsTheNewestThirtyAndRefreshes()
+        {
+            await using var f = await SignedInAsync();
+            await f.Act("tap", "View All");
+            Assert.Contains("(TransactionHistoryView)", f.Screen());
+            Assert.Equal(Newest(f).Take(30), Numbers(f.Screen()));
+
+            AddTransaction(f, 15m);
+            await f.Act("refresh", "(pull to refresh)");
+            Assert.Equal(Newest(f).Take(30), Numbers(f.Screen()));
+            Assert.Equal("TRX-NEW-00001", Numbers(f.Screen())[0]);
+        }
+
+        [Fact]
+        public async Task HistoryLoadsMoreOnlyAfterAFullPage()
+        {
+            await using var f = await SignedInAsync();
+            await f.Act("tap", "View All");
+
+            // a full page: scrolling to the end loads the next page, which is not full (40 in all)
+            await f.Act("tap", "(scroll to the end)");
+            Assert.Equal(Newest(f), Numbers(f.Screen()));
+            Assert.DoesNotContain("(scroll to the end)", f.Screen());
+
+            // refresh starts again at the first page; a first page that is not full offers no more
+            await f.Act("refresh", "(pull to refresh)");
+            Assert.Equal(30, Numbers(f.Screen()).Count);
+            Assert.Contains("(scroll to the end)", f.Screen());
+            lock (f.Store.Gate) Priya(f).Transactions.RemoveRange(12, 28);
+            await f.Act("refresh", "(pull to refresh)");
+            Assert.Equal(12, Numbers(f.Screen()).Count);
+            Assert.DoesNotContain("(scroll to the end)", f.Screen());
+        }
+
+        [Fact]
+        public async Task MemberQrCodeDecodesToTheEncryptedMemberGuid()
+        {
+            await using var f = await SignedInAsync();
+            var small = OnPage(f, page => page.Descendants().OfType<ZXingBarcodeImageView>().Single().BarcodeValue);
+
+            await f.Act("tap", "barcode QR_CODE");
+            Assert.Contains("(ProfileQrCodeView)", f.Screen());
+            var (value, matrix) = OnPage(f, page => page.Descendants().OfType<ZXingBarcodeImageView>().Select(v => (v.BarcodeValue, v.BarcodeMatrix)).Single());
+
+            Assert.Equal(300, matrix.Width);
+            Assert.Equal(value, Scan(matrix));
+            Assert.Equal(small, value);
+            Assert.Equal(Priya(f).Member.GUID, Guid.Parse(Encryption_V2.Decrypt(value, Definitions.LoyaltyMemberQrCodeEncryptionKey)));
+        }
+
+        [Fact]
+        public async Task OutletsListMapAndActions()
+        {
+            await using var f = await SignedInAsync();
+            await OpenOutletsAsync(f);
+            Assert.Empty(f.Phone.Dialogs);
+            var screen = f.Screen();
+            var names = f.Store.Outlets.Select(o => o.Description).OrderBy(n => n).ToList();
+            Assert.True(names.All(n => screen.Contains(" | " + n + " | ")), screen);
+            Assert.Equal(names, names.OrderBy(n => screen.IndexOf(" | " + n + " | ")));
+
+            await f.Act("tap", "Map View");
+            Assert.Equal(names, Regex.Matches(f.Screen(), @"pin: ([^,]+),").Select(m => m.Groups[1].Value));
+            await f.Act("tap", "List View");
+
+            await f.Act("tap", "Caudan Waterfront Store");
+            Assert.Equal(new[] { "Visit Website", "View On Map", "Open Navigation", "Cancel" }, f.Phone.Dialogs.Single().Buttons);
+            await f.Phone.Answer("Visit Website");
+            Assert.Contains(f.Phone.Said, s => s.StartsWith("[browser] https://caudan.shop.example.com"));
+
+            await f.Act("tap", "Caudan Waterfront Store");
+            await f.Phone.Answer("Open Navigation");
+            Assert.Contains("[map] navigate to -20.1609, 57.4989", f.Phone.Said);
+
+            await f.Act("tap", "Caudan Waterfront Store");
+            await f.Phone.Answer("View On Map");
+            Assert.Contains("map Street at -20.1609, 57.4989 zoom 20", f.Screen());
+
+            // the pin's info window (a tap on the selected pin) opens navigation
+            await f.Act("tap", "pin: Grand Baie");
+            await f.Act("tap", "pin: Grand Baie");
+            Assert.Contains("[map] navigate to -20.0131, 57.5802", f.Phone.Said);
+        }
+
+        [Fact]
+        public async Task OutletWithoutWebsiteOrGpsSaysSo()
+        {
+            await using var f = await SignedInAsync();
+            lock (f.Store.Gate) f.Store.Outlets.Add(new Outlet { Description = "Airport Kiosk", Address = "Plaisance" });
+            await OpenOutletsAsync(f);
+            Assert.Empty(f.Phone.Dialogs);
+
+            await f.Act("tap", "Curepipe Market Kiosk");
+            await f.Phone.Answer("Visit Website");
+            Assert.Equal("No website available", f.Phone.Dialogs.Single().Message);
+            await f.Phone.Answer("OK");
+
+            foreach (var action in new[] { "View On Map", "Open Navigation" })
+            {
+                await f.Act("tap", "Airport Kiosk");
+                await f.Phone.Answer(action);
+                Assert.Equal("GPS location is not available", f.Phone.Dialogs.Single().Message);
+                await f.Phone.Answer("OK");
+            }
+            Assert.DoesNotContain(f.Phone.Said, s => s.StartsWith("[map]"));
+
+            await f.Act("tap", "Map View");
+            Assert.Equal(4, Regex.Matches(f.Screen(), "pin: ").Count);
+        }
+
+        [Fact]
+        public async Task GuestsGetTheGuestMessageForHistoryAndQrCode()
+        {
+            await using var f = await PhoneFixture.StartAsync(loyalty: true);
+            await f.Act("tap", "Continue As Guest");
+            Assert.Contains("Hello, Guest Account", f.Screen());
+
+            await f.Act("tap", "View All");
+            Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
+            await f.Phone.Answer("Cancel");
+            Assert.Contains("(HomeView)", f.Screen());
+
+            // "Yes" takes the guest to sign-up
+            await f.Act("tap", "barcode QR_CODE");
+            Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
+            await f.Phone.Answer("Yes");
+            Assert.Contains("(SignUpView)", f.Screen());
+        }
+    }
+}
