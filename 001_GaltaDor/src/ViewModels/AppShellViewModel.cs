@@ -175,10 +175,11 @@ namespace GaltaDor.ViewModels
 
                 if (networkAccess == NetworkAccess.Internet)
                 {
-                    // Unknown is the state before the first reading (the constructor's call): online then is no news.
-                    if (CurrentNetworkAccess != NetworkAccess.Internet && CurrentNetworkAccess != NetworkAccess.Unknown)
+                    if (CurrentNetworkAccess != NetworkAccess.Internet)
                     {
-                        MessageDialog.Toast(Translator.Translate("TOAST_BackOnline"));
+                        // Unknown before: the first report, at start; an app that starts online has nothing to tell
+                        if (CurrentNetworkAccess != NetworkAccess.Unknown)
+                            MessageDialog.Toast(Translator.Translate("TOAST_BackOnline"));
                     }
                 }
                 else
