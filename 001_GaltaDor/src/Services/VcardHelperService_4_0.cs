@@ -222,6 +222,7 @@ namespace GaltaDor.Services
                 LastName = "Doe",
                 TitleDescription = "Mr",
                 FormattedName = "John Doe",
+                FullName = "John Doe", // SaveVCard names the file after FullName
                 Email = "john.doe@sample.example",
                 PhotoUrl = "https://media.sample.example/photos/profile.jpg",
                 CompanyName = "Sample Ltd",
