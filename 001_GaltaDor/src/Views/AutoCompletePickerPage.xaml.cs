@@ -32,7 +32,9 @@ namespace GaltaDor.Views
             {
                 InitializeComponent();
 
+                // The configured entry takes the place of the XAML one, so that the page shows it.
                 this.autoCompleteEntry = new CustomAutoCompleteEntry(callerViewModel, dataSource, displayMemberPath, dataTemplate, false, null);
+                ((Grid)MainContent).Children[0] = this.autoCompleteEntry;
                 this.autoCompleteEntry.SearchEntry.Focus();
             }
             catch (Exception ex)

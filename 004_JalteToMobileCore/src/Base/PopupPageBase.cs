@@ -50,6 +50,27 @@ namespace JalteTo.Mobile.Core.Base
 
         #region Methods
 
+        protected override bool OnBackButtonPressed()
+        {
+            try
+            {
+                // As on ContentPageBase: the view model's back handling decides (the loading popup cancels).
+                if (ViewModelBase != null)
+                {
+                    _ = ViewModelBase.HardwareBackButtonPressedAsync();
+
+                    return true;
+                }
+
+                return base.OnBackButtonPressed();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+                return true;
+            }
+        }
+
         protected override bool OnBackgroundClicked()
         {
             try
