@@ -83,6 +83,15 @@ namespace GaltaDor.Host
             App.SettingsService.VisionEndpoint = Options.Api;
 
             Application.SetCurrentApplication(app);
+
+            // Android's platform shows a new main page alone (Platform.SetPage): the modal pages over the old one go.
+            app.PropertyChanged += (sender, e) =>
+            {
+                for (int i = e.PropertyName == nameof(Application.MainPage) ? app.MainPage?.Navigation.ModalStack.Count ?? 0 : 0; i > 0; i--)
+                {
+                    _ = app.MainPage.Navigation.PopModalAsync(false);
+                }
+            };
         }
 
         /// <summary>AndroidEnvironment.UnhandledExceptionRaiser: the error is handled, not fatal.</summary>

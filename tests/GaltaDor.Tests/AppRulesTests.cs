@@ -60,25 +60,19 @@ namespace GaltaDor.Tests
 
         public AppRulesTests()
         {
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
-            }
+            // Not a stopped phone's platform services (a phone test may have run before): the core tests' stand-in.
+            Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
 
             if (DependencyService.Get<ILocalizeCulture>() == null)
             {
                 DependencyService.RegisterSingleton<ILocalizeCulture>(new EnglishCulture());
             }
 
-            // The models stamp the member's id from the settings; without the app there is nobody.
-            if (App.SettingsService == null)
-            {
-                App.SettingsService = DispatchProxy.Create<ISettingsService, NoSettings>();
-            }
+            // The models stamp the member's id from the settings; without the app (a phone test may have left its
+            // app, settings and member's database) there is nobody.
+            Application.Current = null;
+            App.LocalDatabase = null;
+            App.SettingsService = DispatchProxy.Create<ISettingsService, NoSettings>();
         }
 
         private static Contact NewContact(string fullName, string company, string email, string mobilePhone, string workPhone = "")

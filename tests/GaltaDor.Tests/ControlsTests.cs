@@ -16,15 +16,8 @@ namespace GaltaDor.Tests
     {
         public ControlsTests()
         {
-            // Controls need Xamarin.Forms' platform services; the core tests' stand-in serves.
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
-            }
+            // Controls need Xamarin.Forms' platform services (not a stopped phone's); the core tests' stand-in serves.
+            Device.PlatformServices = DispatchProxy.Create<IPlatformServices, CoreTests.TestPlatformServices>();
         }
 
         private class Item : BaseModel

@@ -335,11 +335,11 @@ namespace GaltaDor.ViewModels
                     {
                         if (loyaltyMemberUpdateProfileResult.IsEmailDuplicate)
                         {
-                            CoreMessageDialog.Show(Translator.Translate("EmailAlreadyExists"), string.Empty, "OK");
+                            CoreMessageDialog.Show(string.Format(Translator.Translate("EmailAlreadyExists"), LoyaltyMember.Email), string.Empty, "OK");
                         }
                         else if (loyaltyMemberUpdateProfileResult.IsMobileDuplicate)
                         {
-                            CoreMessageDialog.Show(Translator.Translate("MobileAlreadyExists"), string.Empty, "OK");
+                            CoreMessageDialog.Show(string.Format(Translator.Translate("MobileAlreadyExists"), LoyaltyMember.Mobile), string.Empty, "OK");
                         }
                         else if (loyaltyMemberUpdateProfileResult.IsSuccess)
                         {
@@ -435,12 +435,12 @@ namespace GaltaDor.ViewModels
                     if (action == Translator.Translate("TakePicture"))
                     {
                         Media media = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
-                        imageData = media.MediaBytes;
+                        imageData = media?.MediaBytes;
                     }
                     else if (action == Translator.Translate("PictureGallery"))
                     {
                         Media media = await MediaFunctions.PickPhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
-                        imageData = media.MediaBytes;
+                        imageData = media?.MediaBytes;
                     }
                     else if (action == Translator.Translate("RemovePicture"))
                     {
