@@ -6,9 +6,11 @@
 #region using
 
 using System;
+using System.Linq;
 using GaltaDor.Models;
 using GaltaDor.Services;
 using GaltaDor.ViewModels;
+using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Database;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Services;
@@ -73,7 +75,12 @@ namespace GaltaDor.Host
 
             // LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", false, true)),
             // with the module chosen on the command line.
-            // A new process has no view models yet: those (singletons) of an earlier phone in this process go.
+            // A new process has no view models yet: those (singletons) of an earlier phone in this process go, and
+            // those that back navigation registered as singletons are resolved anew again.
+            foreach (var viewModelType in typeof(ViewModelLocator).Assembly.GetTypes().Where(t => typeof(ViewModelBase).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                ViewModelLocator.Cleanup(viewModelType, false);
+            }
             ViewModelLocator.CleanupAllViewModels();
             bool isModuleLoyalty = Options.Loyalty;
             bool isModuleBcard = !Options.Loyalty;
