@@ -115,6 +115,10 @@ namespace GaltaDor.Tests
             Assert.Equal(new[] { "TRX-NEW-00001" }.Concat(newest.Take(4).Select(t => t.TransactionNo)), Numbers(screen));
             Assert.Contains("- Rs 20.00", screen);
             Assert.Contains("Rs. ??", screen);
+
+            // the member's initials (no picture) open the Profile tab
+            await f.Act("tap", "] PR");
+            Assert.Contains("*Profile*", f.Screen());
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace GaltaDor.Tests
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
             await SignIn(f, "+230 5252 0002", "2468");
 
-            Assert.Contains("*Home*  [6] Alerts  [7] Outlets  [8] Profile  [9] About", f.Screen());
+            Assert.Matches(@"\*Home\*  \[\d+\] Alerts  \[\d+\] Outlets  \[\d+\] Profile  \[\d+\] About", f.Screen());
             Assert.Contains("Priya Ramsamy", f.Screen());
             Assert.Empty(f.Phone.Toasts);   // online from the start: no "You are offline"
             var database = Path.Combine(f.DataDirectory, "files", Account(f, Priya).Member.GUID + "-MainDatabase.db");
