@@ -44,6 +44,8 @@ namespace GaltaDor
                 SettingsService.TenantGUID = tenantGuid;
                 SettingsService.IsModuleLoyalty = isModuleLoyalty;
                 SettingsService.IsModuleBcard = isModuleBcard;
+                SettingsService.UrlTermsAndConditions = Definitions.UrlTermsAndConditions;
+                SettingsService.UrlPrivacyPolicy = Definitions.UrlPrivacyPolicy;
 
                 // The given theme applies until the user picks another one.
                 if (SettingsService.SelectedThemeName == "")

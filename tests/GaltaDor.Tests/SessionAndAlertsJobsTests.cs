@@ -190,28 +190,23 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
-        public async Task AboutShowsVersionLinksWhenSetKeepsTheThemeAndSignsOut()
+        public async Task AboutShowsVersionOpensLinksKeepsTheThemeAndSignsOut()
         {
             await using var f = await PhoneFixture.StartAsync();
             await SignIn(f, "alex.morgan@example.com", "1234");
             await Tab(f, "About");
             Assert.Contains("App Version\n  1.0", f.Screen());
-            Assert.DoesNotContain("Terms And Conditions", f.Screen());
+            await f.Act("tap", "Terms And Conditions");
+            Assert.Contains("[browser] https://consumer-portal.example/termsandconditions.html", f.Phone.Said);
             await f.Act("tap", "Theme");
             Assert.Contains("Theme | Winners", f.Screen());
 
-            f.Phone.MainThread.Invoke(() =>
-            {
-                App.SettingsService.UrlTermsAndConditions = "termsandconditions.html";
-                App.SettingsService.UrlPrivacyPolicy = "privacypolicy.html";
-            });
             f.StartPhone();
             Assert.IsType<Themes.Winners>(f.Phone.MainThread.Invoke(() => Application.Current.Resources.MergedDictionaries.Last()));
             await Tab(f, "About");
             Assert.Contains("Theme | Winners", f.Screen());
             await f.Act("tap", "Privacy Policy");
             Assert.Contains("[browser] https://consumer-portal.example/privacypolicy.html", f.Phone.Said);
-            Assert.Contains("Terms And Conditions", f.Screen());
             await f.Act("tap", "Theme");
             await f.Act("tap", "Theme");
             Assert.Contains("Theme | DefaultTheme", f.Screen());

@@ -80,18 +80,6 @@ namespace GaltaDor.Tests
             Assert.Contains("(OTPView)", f.Screen());
         }
 
-        /// <summary>Sign-up opened from the login page, with the terms and privacy pages set (MainActivity leaves them
-        /// empty, which hides the links and the agreement).</summary>
-        private static async Task OpenSignUp(PhoneFixture f)
-        {
-            f.Phone.MainThread.Invoke(() =>
-            {
-                App.SettingsService.UrlTermsAndConditions = Definitions.UrlTermsAndConditions;
-                App.SettingsService.UrlPrivacyPolicy = Definitions.UrlPrivacyPolicy;
-            });
-            await f.Act("tap", "Sign Up Now");
-        }
-
         /// <summary>Sign-up step 0 filled and Next.</summary>
         private static async Task SignUpIdentification(PhoneFixture f, string email, string mobile)
         {
@@ -125,7 +113,7 @@ namespace GaltaDor.Tests
         public async Task SignUpCreatesAccountAndReturnsToLogin()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await OpenSignUp(f);
+            await f.Act("tap", "Sign Up Now");
             await SignUpIdentification(f, "nadia.goolam@example.com", "+230 5999 1234");
             await SignUpProfile(f);
 
@@ -165,7 +153,7 @@ namespace GaltaDor.Tests
         public async Task SignUpValidatesEachStepAndShowsDuplicatePopups()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await OpenSignUp(f);
+            await f.Act("tap", "Sign Up Now");
             await f.Act("tap", "[ Next ]");
             await Dialog(f, "Email is required");
             await Do(f, "type 1 priya.ramsamy");
