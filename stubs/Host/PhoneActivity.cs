@@ -28,6 +28,12 @@ namespace GaltaDor.Host
 
         #endregion
 
+        #region Fields
+
+        private static bool _earlierPhoneRan;
+
+        #endregion
+
         #region Properties
 
         private IDeviceInstallationService _deviceInstallationService;
@@ -75,13 +81,17 @@ namespace GaltaDor.Host
 
             // LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", false, true)),
             // with the module chosen on the command line.
-            // A new process has no view models yet: those (singletons) of an earlier phone in this process go, and
-            // those that back navigation registered as singletons are resolved anew again.
-            foreach (var viewModelType in typeof(ViewModelLocator).Assembly.GetTypes().Where(t => typeof(ViewModelBase).IsAssignableFrom(t) && !t.IsAbstract))
+            // A new process has no view models yet: where an earlier phone ran in this process (the tests), its view
+            // models (singletons, and those that navigation registered as singletons) go.
+            if (_earlierPhoneRan)
             {
-                ViewModelLocator.Cleanup(viewModelType, false);
+                foreach (var viewModelType in typeof(ViewModelLocator).Assembly.GetTypes().Where(t => typeof(ViewModelBase).IsAssignableFrom(t) && !t.IsAbstract))
+                {
+                    ViewModelLocator.Cleanup(viewModelType, false);
+                }
+                ViewModelLocator.CleanupAllViewModels();
             }
-            ViewModelLocator.CleanupAllViewModels();
+            _earlierPhoneRan = true;
             bool isModuleLoyalty = Options.Loyalty;
             bool isModuleBcard = !Options.Loyalty;
             var app = new GaltaDor.App("DefaultTheme", TenantGUID, isModuleLoyalty ? "Loyalty.png" : "", "", isModuleLoyalty, isModuleBcard);

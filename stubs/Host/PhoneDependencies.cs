@@ -16,6 +16,7 @@ using GaltaDor.Services;
 using JalteTo.Mobile.Core.Database;
 using JalteTo.Mobile.Core.Exceptions;
 using JalteTo.Mobile.Core.Services;
+using Plugin.DeviceInfo;
 using SkiaSharp;
 using Xamarin.Essentials;
 
@@ -173,8 +174,8 @@ namespace GaltaDor.Host
 
         public string GetDeviceId()
         {
-            // Android's ANDROID_ID: 16 hex digits, fixed for the device.
-            return StoredValue("android_id", () => Guid.NewGuid().ToString("N").Substring(0, 16));
+            // Android's ANDROID_ID.
+            return CrossDeviceInfo.Current.Id;
         }
 
         public DeviceInstallation GetDeviceInstallation(params string[] tags)

@@ -352,10 +352,12 @@ namespace GaltaDor.Host
                             arguments.SetResult(null);
                             return true;
                         }
-                        if (string.IsNullOrEmpty(text) || (arguments.Accept != null && string.Equals(text, arguments.Accept, StringComparison.OrdinalIgnoreCase)))
+                        // OK on the unchanged field gives its initial value; nothing typed gives a cleared field.
+                        if (arguments.Accept != null && string.Equals(text, arguments.Accept, StringComparison.OrdinalIgnoreCase))
                         {
                             text = arguments.InitialValue ?? "";
                         }
+                        text ??= "";
                         if (arguments.MaxLength >= 0 && text.Length > arguments.MaxLength)
                         {
                             text = text.Substring(0, arguments.MaxLength);

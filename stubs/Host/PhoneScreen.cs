@@ -8,6 +8,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -73,6 +74,10 @@ namespace GaltaDor.Host
         // so that the view acted on is the view shown.
         private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews =
             new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        // The items of the lists whose changes are followed.
+        private static readonly ConditionalWeakTable<INotifyCollectionChanged, ItemsView> _watchedSources =
+            new ConditionalWeakTable<INotifyCollectionChanged, ItemsView>();
 
         // The views made from the header, footer, empty-view and group templates of the lists.
         private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _supplementaryViews =
@@ -649,6 +654,23 @@ namespace GaltaDor.Host
             var items = itemsView.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             var views = _itemViews.GetOrCreateValue(itemsView);
             var shown = new HashSet<object>();
+
+            // As Android's list binds a removed or replaced row afresh, the view of an item that leaves the items goes.
+            if (itemsView.ItemsSource is INotifyCollectionChanged changing && !_watchedSources.TryGetValue(changing, out _))
+            {
+                _watchedSources.Add(changing, itemsView);
+                changing.CollectionChanged += (sender, e) =>
+                {
+                    foreach (var old in e.OldItems?.Cast<object>() ?? Enumerable.Empty<object>())
+                    {
+                        if (old != null && views.TryGetValue(old, out var oldView))
+                        {
+                            itemsView.RemoveLogicalChild(oldView);
+                            views.Remove(old);
+                        }
+                    }
+                };
+            }
 
             if (items.Count == 0)
             {

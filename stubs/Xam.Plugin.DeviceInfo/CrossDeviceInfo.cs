@@ -1,7 +1,8 @@
-// Stand-in for Plugin.DeviceInfo's CrossDeviceInfo (package Xam.Plugin.DeviceInfo): the device id, made once
-// per installation and kept in the phone's data folder (GALTADOR_PHONE_DIR or ~/.galtador-phone).
+// Stand-in for Plugin.DeviceInfo's CrossDeviceInfo (package Xam.Plugin.DeviceInfo): the device id, which on Android
+// is ANDROID_ID. The phone keeps its ANDROID_ID in its data folder (files/android_id), made on first use.
 using System;
 using System.IO;
+using Xamarin.Essentials;
 
 namespace Plugin.DeviceInfo
 {
@@ -18,7 +19,6 @@ namespace Plugin.DeviceInfo
     internal class DeviceInfoImpl : IDeviceInfo
     {
         private readonly object _lock = new object();
-        private string _id;
 
         public string Id
         {
@@ -26,24 +26,14 @@ namespace Plugin.DeviceInfo
             {
                 lock (_lock)
                 {
-                    if (_id == null)
-                    {
-                        var folder = Environment.GetEnvironmentVariable("GALTADOR_PHONE_DIR");
-                        if (string.IsNullOrEmpty(folder))
-                            folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".galtador-phone");
-                        var file = Path.Combine(folder, "device-id");
+                    var file = Path.Combine(FileSystem.AppDataDirectory, "android_id");
+                    if (File.Exists(file))
+                        return File.ReadAllText(file).Trim();
 
-                        if (File.Exists(file))
-                            _id = File.ReadAllText(file).Trim();
-
-                        if (string.IsNullOrEmpty(_id))
-                        {
-                            _id = Guid.NewGuid().ToString("N").Substring(0, 16);
-                            Directory.CreateDirectory(folder);
-                            File.WriteAllText(file, _id);
-                        }
-                    }
-                    return _id;
+                    // 16 hex digits, fixed for the device.
+                    var id = Guid.NewGuid().ToString("N").Substring(0, 16);
+                    File.WriteAllText(file, id);
+                    return id;
                 }
             }
         }
