@@ -1,4 +1,4 @@
-// Stands in for the app's servers: the loyalty backend's routes (GAPS.md §7.3), its token service
+// Stands in for the app's servers: the loyalty backend's routes, its token service
 // (connect/token, called by the app's IdentityService), the mail it sends (console and outbox file) and
 // the two Azure recognition services the app calls (Document Intelligence prebuilt-businessCard and
 // Vision Read, see Recognition.cs). Listens on http://127.0.0.1:5080 unless --urls says otherwise.

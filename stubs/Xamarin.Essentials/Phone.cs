@@ -26,23 +26,7 @@ namespace Xamarin.Essentials
                 ? directory
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".galtador-phone");
 
-        /// <summary>
-        /// The phone's position fix: GALTADOR_PHONE_LOCATION as "latitude,longitude[,altitude]" (invariant culture),
-        /// else none (Geolocation then returns null, as on a phone without a fix).
-        /// </summary>
-        public static Location Location = ParseLocation(Environment.GetEnvironmentVariable("GALTADOR_PHONE_LOCATION"));
-
-        private static Location ParseLocation(string text)
-        {
-            if (string.IsNullOrWhiteSpace(text))
-                return null;
-
-            string[] parts = text.Split(',');
-            var culture = System.Globalization.CultureInfo.InvariantCulture;
-            var location = new Location(double.Parse(parts[0], culture), double.Parse(parts[1], culture));
-            if (parts.Length > 2)
-                location.Altitude = double.Parse(parts[2], culture);
-            return location;
-        }
+        /// <summary>The phone's position fix: none (Geolocation then returns null, as on a phone without a fix).</summary>
+        public static Location Location;
     }
 }

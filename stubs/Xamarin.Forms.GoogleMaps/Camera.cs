@@ -6,16 +6,9 @@ namespace Xamarin.Forms.GoogleMaps
         #region Constructors
 
         public CameraPosition(Position target, double zoom)
-            : this(target, zoom, 0d, 0d)
-        {
-        }
-
-        public CameraPosition(Position target, double zoom, double bearing, double tilt)
         {
             Target = target;
             Zoom = zoom;
-            Bearing = bearing;
-            Tilt = tilt;
         }
 
         #endregion
@@ -25,10 +18,6 @@ namespace Xamarin.Forms.GoogleMaps
         public Position Target { get; }
 
         public double Zoom { get; }
-
-        public double Bearing { get; }
-
-        public double Tilt { get; }
 
         #endregion
 
@@ -65,7 +54,7 @@ namespace Xamarin.Forms.GoogleMaps
         {
             if (CameraPosition != null)
                 return CameraPosition;
-            return new CameraPosition(Position, Zoom ?? current?.Zoom ?? 0d, current?.Bearing ?? 0d, current?.Tilt ?? 0d);
+            return new CameraPosition(Position, Zoom ?? current?.Zoom ?? 0d);
         }
 
         #endregion

@@ -16,10 +16,8 @@ namespace GaltaDor.Tests
 {
     /// <summary>
     /// Rules of the app (001) that its jobs rest on: PIN/password rules, the contact search, the vCard
-    /// text and the date picker's result. In the "Phone" collection, so they never run beside a test
-    /// that has the phone (stubs/Host) running the app.
+    /// text and the date picker's result.
     /// </summary>
-    [Collection("Phone")]
     public class AppRulesTests
     {
         #region Helpers

@@ -3,7 +3,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
-using System.Threading;
 using System.Threading.Tasks;
 using GaltaDor.Models;
 using GaltaDor.ViewModels;
@@ -17,7 +16,7 @@ using Contact = GaltaDor.Models.Contact;
 
 namespace GaltaDor.Tests
 {
-    /// <summary>Issue 15: the Contacts tab, its sync, scanning a business card and the contact detail page (business-card module).</summary>
+    /// <summary>The Contacts tab, its sync, scanning a business card and the contact detail page (business-card module).</summary>
     public class ContactJobsTests
     {
         #region Jobs
@@ -75,7 +74,7 @@ namespace GaltaDor.Tests
 
             // Soft delete: hidden on the phone after a restart, still on the server until the next sync.
             f.StartPhone();
-            await ContactsTabAsync(f);
+            await f.Tab("Contacts");
             Assert.DoesNotContain("Jane DOE", f.Screen());
             Assert.NotEqual(true, (bool?)ServerContact(f, "Jane DOE")["IsDeleted"]);
             await SyncAsync(f, "Contacts have been saved to your device.");
@@ -85,7 +84,7 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
-        public async Task SyncUploadsPendingThenTakesServersListAndCanBeCancelled()
+        public async Task SyncUploadsPendingThenTakesServersList()
         {
             await using var f = await PhoneFixture.StartAsync();
             await OpenContactsAsync(f);
@@ -98,23 +97,6 @@ namespace GaltaDor.Tests
             Assert.Contains(NotSynced, Line(f, "Zara KHAN"));
             await SyncAsync(f, "Contacts not saved, something went wrong and could not save contacts.");
             lock (f.Store.Gate) foreach (var token in f.Store.Tokens.Values) token.Revoked = false;
-
-            // The loading popup's Cancel stops a sync that the server holds up: no message, nothing synced.
-            var release = new ManualResetEventSlim();
-            var held = new ManualResetEventSlim();
-            var holder = new Thread(() => { lock (f.Store.Gate) { held.Set(); release.Wait(); } });
-            holder.Start();
-            held.Wait();
-            await f.Act("tap", "(icon F01D9)");
-            var sync = f.Act("tap", "Sync");
-            for (int i = 0; i < 500 && !f.Screen().Contains("Syncing contacts"); i++) await Task.Delay(20);
-            await f.Act("tap", "Cancel");
-            await sync;
-            release.Set();
-            holder.Join();
-            Assert.Empty(f.Phone.Dialogs);
-            Assert.Contains("(ContactView)", f.Screen());
-            Assert.Contains(NotSynced, Line(f, "Zara KHAN"));
 
             // Sync: the pending contact goes up, then the server's list replaces the local one.
             await SyncAsync(f, "Contacts have been saved to your device.");
@@ -225,17 +207,8 @@ namespace GaltaDor.Tests
 
         private static async Task OpenContactsAsync(PhoneFixture f)
         {
-            await f.Act("type", "Email or Mobile", "alex.morgan@example.com");
-            await f.Phone.Run("type 2 1234");
-            await f.Act("tap", "Sig In");
-            await ContactsTabAsync(f);
-        }
-
-        /// <summary>The phone picks a tab from the screen it last showed.</summary>
-        private static Task ContactsTabAsync(PhoneFixture f)
-        {
-            f.Screen();
-            return f.Phone.Run("tab Contacts");
+            await f.SignIn("alex.morgan@example.com", "1234");
+            await f.Tab("Contacts");
         }
 
         private static async Task SyncAsync(PhoneFixture f, string message)

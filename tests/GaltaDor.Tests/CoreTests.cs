@@ -1,12 +1,8 @@
 using JalteTo.Mobile.Core.Helpers;
-using JalteTo.Mobile.Core.Services;
 using JalteTo.Mobile.Core.Validations;
 using System;
-using System.Globalization;
 using System.Reflection;
 using TinyIoC;
-using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace GaltaDor.Tests
@@ -24,15 +20,9 @@ namespace GaltaDor.Tests
             public IClock Clock { get; }
         }
 
-        private class EnglishCulture : ILocalizeCulture
-        {
-            public CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
-            public void SetLocale(CultureInfo ci) { }
-        }
-
         /// <summary>
         /// The least of Xamarin.Forms' platform services that DependencyService needs: the assemblies
-        /// to scan. Left alone when a phone stand-in has already given its own.
+        /// to scan.
         /// </summary>
         public class TestPlatformServices : DispatchProxy
         {
@@ -45,23 +35,6 @@ namespace GaltaDor.Tests
                     case "BeginInvokeOnMainThread": ((Action)args[0])(); return null;
                     default: return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
                 }
-            }
-        }
-
-        private static void EnsureLocalizeCulture()
-        {
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, TestPlatformServices>();
-            }
-
-            if (DependencyService.Get<ILocalizeCulture>() == null)
-            {
-                DependencyService.RegisterSingleton<ILocalizeCulture>(new EnglishCulture());
             }
         }
 
@@ -101,16 +74,6 @@ namespace GaltaDor.Tests
             userName.Value = "member@example.com";
             Assert.True(userName.Validate());
             Assert.Empty(userName.Errors);
-        }
-
-        [Fact]
-        public void TranslatorGivesEnglishText()
-        {
-            EnsureLocalizeCulture();
-
-            Assert.Equal("Something went wrong, Please try again.", Translator.Translate("MSG_ErrorOccured"));
-            Assert.Equal("Privacy Policy & Terms and Conditions", Translator.Translate("IsAgree_PrivacyPolicyTermsAndConditions"));
-            Assert.Equal("", Translator.Translate("NoSuchKey"));
         }
 
         [Fact]

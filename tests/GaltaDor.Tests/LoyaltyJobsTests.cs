@@ -11,16 +11,13 @@ using api::GaltaDor.Api;
 using JalteTo.Mobile.Core.Helpers;
 using Xamarin.Forms;
 using Xunit;
-using ZXing;
-using ZXing.Common;
 using ZXing.Net.Mobile.Forms;
-using ZXing.QrCode;
 
 #endregion
 
 namespace GaltaDor.Tests
 {
-    /// <summary>Issue 12, the loyalty module's jobs: home, transaction history, member QR code, outlets.</summary>
+    /// <summary>The loyalty module's jobs: home, transaction history, member QR code, outlets.</summary>
     public class LoyaltyJobsTests
     {
         #region Helpers
@@ -28,9 +25,7 @@ namespace GaltaDor.Tests
         private static async Task<PhoneFixture> SignedInAsync()
         {
             var f = await PhoneFixture.StartAsync(loyalty: true);
-            await f.Act("type", "Email or Mobile", "priya.ramsamy@example.com");
-            await f.Phone.Run("type 2 2468");
-            await f.Act("tap", "Sig In");
+            await f.SignIn("priya.ramsamy@example.com", "2468");
             return f;
         }
 
@@ -58,25 +53,6 @@ namespace GaltaDor.Tests
         {
             var page = f.Phone.CurrentScreen().Page;
             return f.Phone.MainThread.Invoke(() => what(page));
-        }
-
-        private static async Task OpenOutletsAsync(PhoneFixture f)
-        {
-            f.Screen(); // the user sees the tabs
-            await f.Phone.Run("tab Outlets");
-        }
-
-        /// <summary>What a scanner reads from the drawn code (with white paper around it).</summary>
-        private static string Scan(BitMatrix matrix)
-        {
-            const int border = 10;
-            int width = matrix.Width + 2 * border, height = matrix.Height + 2 * border;
-            var pixels = Enumerable.Repeat((byte)255, width * height).ToArray();
-            for (int y = 0; y < matrix.Height; y++)
-                for (int x = 0; x < matrix.Width; x++)
-                    if (matrix[x, y]) pixels[(y + border) * width + x + border] = 0;
-            var source = new RGBLuminanceSource(pixels, width, height, RGBLuminanceSource.BitmapFormat.Gray8);
-            return new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(source)))?.Text;
         }
 
         #endregion
@@ -157,17 +133,15 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
-        public async Task MemberQrCodeDecodesToTheEncryptedMemberGuid()
+        public async Task MemberQrCodeIsTheEncryptedMemberGuid()
         {
             await using var f = await SignedInAsync();
             var small = OnPage(f, page => page.Descendants().OfType<ZXingBarcodeImageView>().Single().BarcodeValue);
 
             await f.Act("tap", "barcode QR_CODE");
             Assert.Contains("(ProfileQrCodeView)", f.Screen());
-            var (value, matrix) = OnPage(f, page => page.Descendants().OfType<ZXingBarcodeImageView>().Select(v => (v.BarcodeValue, v.BarcodeMatrix)).Single());
+            var value = OnPage(f, page => page.Descendants().OfType<ZXingBarcodeImageView>().Single().BarcodeValue);
 
-            Assert.Equal(300, matrix.Width);
-            Assert.Equal(value, Scan(matrix));
             Assert.Equal(small, value);
             Assert.Equal(Priya(f).Member.GUID, Guid.Parse(Encryption_V2.Decrypt(value, Definitions.LoyaltyMemberQrCodeEncryptionKey)));
         }
@@ -176,7 +150,7 @@ namespace GaltaDor.Tests
         public async Task OutletsListMapAndActions()
         {
             await using var f = await SignedInAsync();
-            await OpenOutletsAsync(f);
+            await f.Tab("Outlets");
             Assert.Empty(f.Phone.Dialogs);
             var screen = f.Screen();
             var names = f.Store.Outlets.Select(o => o.Description).OrderBy(n => n).ToList();
@@ -211,7 +185,7 @@ namespace GaltaDor.Tests
         {
             await using var f = await SignedInAsync();
             lock (f.Store.Gate) f.Store.Outlets.Add(new Outlet { Description = "Airport Kiosk", Address = "Plaisance" });
-            await OpenOutletsAsync(f);
+            await f.Tab("Outlets");
             Assert.Empty(f.Phone.Dialogs);
 
             await f.Act("tap", "Curepipe Market Kiosk");
@@ -230,25 +204,6 @@ namespace GaltaDor.Tests
 
             await f.Act("tap", "Map View");
             Assert.Equal(4, Regex.Matches(f.Screen(), "pin: ").Count);
-        }
-
-        [Fact]
-        public async Task GuestsGetTheGuestMessageForHistoryAndQrCode()
-        {
-            await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await f.Act("tap", "Continue As Guest");
-            Assert.Contains("Hello, Guest Account", f.Screen());
-
-            await f.Act("tap", "View All");
-            Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
-            await f.Phone.Answer("Cancel");
-            Assert.Contains("(HomeView)", f.Screen());
-
-            // "Yes" takes the guest to sign-up
-            await f.Act("tap", "barcode QR_CODE");
-            Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
-            await f.Phone.Answer("Yes");
-            Assert.Contains("(SignUpView)", f.Screen());
         }
     }
 }

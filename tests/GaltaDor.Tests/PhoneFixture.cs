@@ -70,6 +70,21 @@ namespace GaltaDor.Tests
             return Phone.Run($"{verb} {number}" + (argument == null ? "" : " " + argument));
         }
 
+        /// <summary>On the login page: types the e-mail or mobile and the PIN, then taps "Sig In".</summary>
+        public async Task SignIn(string identifier, string pin)
+        {
+            await Act("type", "Email or Mobile", identifier);
+            await Phone.Run("type 2 " + pin);
+            await Act("tap", "Sig In");
+        }
+
+        /// <summary>Taps a tab of the shell on the screen as it is now.</summary>
+        public Task Tab(string name)
+        {
+            Screen();
+            return Phone.Run("tab " + name);
+        }
+
         public async ValueTask DisposeAsync()
         {
             Phone?.Stop();

@@ -24,30 +24,13 @@ namespace GaltaDor.Tests
 
         private const string Priya = "priya.ramsamy@example.com";
 
-        /// <summary>
-        /// The loyalty phone, with the app's view models dropped first: they are singletons in a static container,
-        /// which on the phone lives as long as the app's process (here: all the tests).
-        /// </summary>
-        private static Task<PhoneFixture> StartAsync()
-        {
-            ViewModelLocator.CleanupAllViewModels();
-            return PhoneFixture.StartAsync(loyalty: true);
-        }
-
         /// <summary>Signs in on the loyalty phone and opens the Profile tab.</summary>
         private static async Task<PhoneFixture> ProfileOfAsync(string email = Priya, string pin = "2468")
         {
-            var f = await StartAsync();
-            await SignInAsync(f, email, pin);
-            await RunAsync(f, "tab Profile");
+            var f = await PhoneFixture.StartAsync(loyalty: true);
+            await f.SignIn(email, pin);
+            await f.Tab("Profile");
             return f;
-        }
-
-        private static async Task SignInAsync(PhoneFixture f, string email, string pin)
-        {
-            await f.Act("type", "Email or Mobile", email);
-            await RunAsync(f, "type 2 " + pin);
-            await f.Act("tap", "Sig In");
         }
 
         /// <summary>Runs a command on the screen as it is now (numbers refer to the last screen drawn).</summary>
@@ -152,11 +135,11 @@ namespace GaltaDor.Tests
         [Fact]
         public async Task PictureSheetTakesPicksAndRemovesWithoutUploading()
         {
-            await using var f = await StartAsync();
-            await SignInAsync(f, Priya, "2468");
+            await using var f = await PhoneFixture.StartAsync(loyalty: true);
+            await f.SignIn(Priya, "2468");
             var member = MemberOf(f, Priya);
             member.ImageURL = f.ApiUrl + "media/priya.png";
-            await RunAsync(f, "tab Profile");
+            await f.Tab("Profile");
             var photo = Path.Combine(f.DataDirectory, "me.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
 
@@ -181,9 +164,9 @@ namespace GaltaDor.Tests
         [Fact]
         public async Task GuestSeesCreateMyAccountAndSignOut()
         {
-            await using var f = await StartAsync();
+            await using var f = await PhoneFixture.StartAsync(loyalty: true);
             await f.Act("tap", "Continue As Guest");
-            await RunAsync(f, "tab Profile");
+            await f.Tab("Profile");
             Assert.Contains("Hello, Guest Account", f.Screen());
             Assert.DoesNotContain("First Name", f.Screen());
             await f.Act("tap", "Create My Account");
@@ -191,7 +174,7 @@ namespace GaltaDor.Tests
 
             await f.Phone.Run("back");
             await f.Act("tap", "Continue As Guest");
-            await RunAsync(f, "tab Profile");
+            await f.Tab("Profile");
             await f.Act("tap", "Sign Out");
             await f.Phone.Answer("OK");
             Assert.Contains("(LoginView)", f.Screen());
@@ -215,7 +198,7 @@ namespace GaltaDor.Tests
 
             await f.Act("tap", "Sign Out");
             await f.Phone.Answer("OK");
-            await SignInAsync(f, Priya, "1357");
+            await f.SignIn(Priya, "1357");
             Assert.Contains("*Home*", f.Screen());
         }
 

@@ -16,25 +16,12 @@ using Xunit;
 
 namespace GaltaDor.Tests
 {
-    /// <summary>The jobs of issues 9 and 13: log in, guest, sign out; alerts, notification tap, About and theme.</summary>
+    /// <summary>Log in, guest, sign out; alerts, notification tap, About and theme.</summary>
     public class SessionAndAlertsJobsTests
     {
         #region Helpers
 
         private const string Priya = "priya.ramsamy@example.com";
-
-        private static async Task SignIn(PhoneFixture f, string identifier, string pin)
-        {
-            await f.Act("type", "Email or Mobile", identifier);
-            await f.Phone.Run("type 2 " + pin);
-            await f.Act("tap", "Sig In");
-        }
-
-        private static Task Tab(PhoneFixture f, string name)
-        {
-            f.Screen();
-            return f.Phone.Run("tab " + name);
-        }
 
         private static api::GaltaDor.Api.Account Account(PhoneFixture f, string email) => f.Store.Accounts.Single(a => a.Member.Email == email);
 
@@ -46,7 +33,7 @@ namespace GaltaDor.Tests
         public async Task LogInOpensTheShellWithTheMembersDatabaseAndSurvivesARestart()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignIn(f, "+230 5252 0002", "2468");
+            await f.SignIn("+230 5252 0002", "2468");
 
             Assert.Matches(@"\*Home\*  \[\d+\] Alerts  \[\d+\] Outlets  \[\d+\] Profile  \[\d+\] About", f.Screen());
             Assert.Contains("Priya Ramsamy", f.Screen());
@@ -75,18 +62,18 @@ namespace GaltaDor.Tests
             };
             foreach (var (identifier, pin, message) in refusals)
             {
-                await SignIn(f, identifier, pin);
+                await f.SignIn(identifier, pin);
                 Assert.Contains(message, f.Phone.Dialogs.Single().Message);
                 await f.Phone.Answer("OK");
                 Assert.Contains("(LoginView)", f.Screen());
             }
             Assert.Empty(f.Store.Sessions);
 
-            await SignIn(f, "", "");
+            await f.SignIn("", "");
             Assert.Contains("Username is required", f.Screen());
             Assert.Contains("Password is required", f.Screen());
 
-            await SignIn(f, "lina.chen@example.com", "5678");
+            await f.SignIn("lina.chen@example.com", "5678");
             Assert.Contains("(SetInitialPinView)", f.Screen());
         }
 
@@ -102,11 +89,12 @@ namespace GaltaDor.Tests
             Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
             await f.Phone.Answer("Cancel");
 
-            await Tab(f, "Alerts");
+            await f.Tab("Alerts");
             Assert.DoesNotContain("Loyalty Team", f.Screen());
 
-            await Tab(f, "Home");
+            await f.Tab("Home");
             await f.Act("tap", "barcode");
+            Assert.Equal("This feature is not available for Guest Account.", f.Phone.Dialogs.Single().Message);
             await f.Phone.Answer("Yes");
             Assert.Contains("(SignUpView)", f.Screen());
         }
@@ -115,11 +103,11 @@ namespace GaltaDor.Tests
         public async Task SignOutClosesTheServerSessionRemovesTheDeviceAndStartsAtLogin()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignIn(f, Priya, "2468");
+            await f.SignIn(Priya, "2468");
             var session = f.Store.Sessions.Values.Single();
             Assert.Single(f.Store.Installations);
 
-            await Tab(f, "Profile");
+            await f.Tab("Profile");
             await f.Act("tap", "Sign Out");
             await f.Phone.Answer("Ok");
             Assert.Contains("(LoginView)", f.Screen());
@@ -136,7 +124,7 @@ namespace GaltaDor.Tests
             Assert.Contains("(LoginView)", f.Screen());
 
             // The shell's own sign-out command (AppShellViewModel; no view binds it).
-            await SignIn(f, Priya, "2468");
+            await f.SignIn(Priya, "2468");
             f.Phone.MainThread.Invoke(() => ((AppShellViewModel)Application.Current.MainPage.BindingContext).CommandLogout.Execute(null));
             await f.Phone.WaitIdleAsync();
             Assert.Contains("(LoginView)", f.Screen());
@@ -147,11 +135,11 @@ namespace GaltaDor.Tests
         public async Task AlertsListNewestFirstLoadMoreOpenAndMarkAllAsRead()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignIn(f, Priya, "2468");
+            await f.SignIn(Priya, "2468");
             var alerts = Account(f, Priya).Notifications;
             var newest = alerts.OrderByDescending(n => n.NotificationDateTime).ToList();
 
-            await Tab(f, "Alerts");
+            await f.Tab("Alerts");
             var screen = f.Screen();
             Assert.Equal(30, Count(screen, "Loyalty Team"));
             Assert.Equal(8, Count(screen, "(dot)"));
@@ -177,7 +165,7 @@ namespace GaltaDor.Tests
         public async Task NotificationTapOpensTheAlertOfTheDeviceRegisteredAtLogin()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignIn(f, Priya, "2468");
+            await f.SignIn(Priya, "2468");
             var member = Account(f, Priya).Member;
             var installation = f.Store.Installations.Values.Single();
             Assert.Equal(new[] { "00000000-0000-0000-0000-000000000000", member.GUID.ToString() }, installation.Tags);
@@ -190,11 +178,11 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
-        public async Task AboutShowsVersionOpensLinksKeepsTheThemeAndSignsOut()
+        public async Task AboutShowsVersionOpensLinksAndKeepsTheTheme()
         {
             await using var f = await PhoneFixture.StartAsync();
-            await SignIn(f, "alex.morgan@example.com", "1234");
-            await Tab(f, "About");
+            await f.SignIn("alex.morgan@example.com", "1234");
+            await f.Tab("About");
             Assert.Contains("App Version\n  1.0", f.Screen());
             await f.Act("tap", "Terms And Conditions");
             Assert.Contains("[browser] https://consumer-portal.example/termsandconditions.html", f.Phone.Said);
@@ -203,17 +191,13 @@ namespace GaltaDor.Tests
 
             f.StartPhone();
             Assert.IsType<Themes.Winners>(f.Phone.MainThread.Invoke(() => Application.Current.Resources.MergedDictionaries.Last()));
-            await Tab(f, "About");
+            await f.Tab("About");
             Assert.Contains("Theme | Winners", f.Screen());
             await f.Act("tap", "Privacy Policy");
             Assert.Contains("[browser] https://consumer-portal.example/privacypolicy.html", f.Phone.Said);
             await f.Act("tap", "Theme");
             await f.Act("tap", "Theme");
             Assert.Contains("Theme | DefaultTheme", f.Screen());
-
-            await f.Act("tap", "Sign Out");
-            Assert.Contains("(LoginView)", f.Screen());
-            Assert.NotNull(f.Store.Sessions.Values.Single().LogoutDate);
         }
     }
 }

@@ -16,8 +16,7 @@ using Xunit;
 
 namespace GaltaDor.Tests
 {
-    /// <summary>Issue 10: sign up, OTP verification, set initial PIN and forgot PIN, through the app on the phone stand-in.</summary>
-    [Collection("Phone")]
+    /// <summary>Sign up, OTP verification, set initial PIN and forgot PIN, through the app on the phone stand-in.</summary>
     public class SignUpAndPinJobsTests
     {
         #region Helpers
@@ -50,13 +49,6 @@ namespace GaltaDor.Tests
         {
             lock (f.Store.Gate)
                 return f.Store.CheckSignIn(email, Encryption.GenerateHash(pin, Definitions.PasswordKey)).Status;
-        }
-
-        private static async Task SignIn(PhoneFixture f, string email, string pin)
-        {
-            await f.Act("type", "Email or Mobile", email);
-            await Do(f, "type 2 " + pin);
-            await f.Act("tap", "Sig In");
         }
 
         /// <summary>On the OTP page: types the four digits (the last one submits).</summary>
@@ -210,7 +202,7 @@ namespace GaltaDor.Tests
             await TypeOtp(f, MailedOtp(f, "priya.ramsamy@example.com"));
             await Dialog(f, "Your PIN has been changed, Please login using your new PIN.");
             Assert.Contains("(LoginView)", f.Screen());
-            await SignIn(f, "priya.ramsamy@example.com", "8642");
+            await f.SignIn("priya.ramsamy@example.com", "8642");
             Assert.Contains("*Home*", f.Screen());
         }
 
@@ -274,7 +266,7 @@ namespace GaltaDor.Tests
             await Dialog(f, "PIN successfully sent to kevin.appadoo@example.com via email.");
             Assert.Contains("(LoginView)", f.Screen());
 
-            await SignIn(f, "kevin.appadoo@example.com", TemporaryPin(f, "kevin.appadoo@example.com"));
+            await f.SignIn("kevin.appadoo@example.com", TemporaryPin(f, "kevin.appadoo@example.com"));
             Assert.Contains("(SetInitialPinView)", f.Screen());
             await Do(f, "type 1 9753");
             await Do(f, "type 2 9753");
@@ -289,7 +281,7 @@ namespace GaltaDor.Tests
         public async Task SetInitialPinChecksLengthAndConfirmationAndCancelSignsOut()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignIn(f, "lina.chen@example.com", "5678");
+            await f.SignIn("lina.chen@example.com", "5678");
             await Do(f, "type 1 123");
             await f.Act("tap", "Save");
             await Dialog(f, "PIN is a number and must be minimum of 6 digits.");

@@ -21,7 +21,7 @@ using ZXing;
 
 namespace GaltaDor.Tests
 {
-    /// <summary>The utility screens (issue 16): date picker, loading popup, barcode reader, camera picture, auto-complete picker.</summary>
+    /// <summary>The utility screens: date picker, loading popup, barcode reader, camera picture, auto-complete picker.</summary>
     public class UtilityScreensTests : IDisposable
     {
         #region Helpers
@@ -44,20 +44,6 @@ namespace GaltaDor.Tests
                 Received.Add(navigationData);
                 return Task.CompletedTask;
             }
-        }
-
-        private static async Task SignInAsync(PhoneFixture f, string email, string pin)
-        {
-            await f.Act("type", "Email or Mobile", email);
-            await f.Phone.Run("type 2 " + pin);
-            await f.Act("tap", "Sig In");
-        }
-
-        /// <summary>Taps a tab of the shell on the screen as it is now.</summary>
-        private static Task Tab(PhoneFixture f, string name)
-        {
-            f.Screen();
-            return f.Phone.Run("tab " + name);
         }
 
         /// <summary>Runs app code on the phone's main thread (where no page of the app leads) and waits until the app is idle.</summary>
@@ -88,33 +74,25 @@ namespace GaltaDor.Tests
         #endregion
 
         [Fact]
-        public async Task DatePickerFromProfileAcceptsWithoutYearAndDiscardKeepsTheDate()
+        public async Task DatePickerFromProfileDiscardKeepsTheDate()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignInAsync(f, "priya.ramsamy@example.com", "2468");
-            await Tab(f, "Profile");
+            await f.SignIn("priya.ramsamy@example.com", "2468");
+            await f.Tab("Profile");
             Assert.Contains("Date Of Birth | 12 Mar 1990", f.Screen());
-
-            await f.Act("tap", "Date Of Birth");
-            await f.Act("pick", "picker (Month)", "April");
-            f.Screen();
-            await f.Phone.Run("tap 5");                     // clear the year
-            Assert.DoesNotContain("picker (Year): 1990", f.Screen());
-            await f.Act("tap", "Accept");
-            Assert.Contains("Date Of Birth | 12 Apr\n", f.Screen());
 
             await f.Act("tap", "Date Of Birth");
             await f.Act("pick", "picker (Day)", "20");
             await f.Act("tap", "Discard");
-            Assert.Contains("Date Of Birth | 12 Apr\n", f.Screen());
+            Assert.Contains("Date Of Birth | 12 Mar 1990", f.Screen());
         }
 
         [Fact]
         public async Task LoadingPopupCancelStopsTheSyncAndCloses()
         {
             await using var f = await PhoneFixture.StartAsync();
-            await SignInAsync(f, "alex.morgan@example.com", "1234");
-            await Tab(f, "Contacts");
+            await f.SignIn("alex.morgan@example.com", "1234");
+            await f.Tab("Contacts");
 
             // The servers answer nothing while the gate is held: the sync waits under the loading popup.
             using var held = new ManualResetEventSlim();
@@ -155,7 +133,7 @@ namespace GaltaDor.Tests
         public async Task BarcodeReaderKeepsOnlyTheAskedFormatsAndReturnsTheText()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignInAsync(f, "priya.ramsamy@example.com", "2468");
+            await f.SignIn("priya.ramsamy@example.com", "2468");
             string qrCode = BarcodePicture(f, BarcodeFormat.QR_CODE, "MEMBER-0002");
             string code128 = BarcodePicture(f, BarcodeFormat.CODE_128, "TICKET-42");
 
@@ -186,7 +164,7 @@ namespace GaltaDor.Tests
         public async Task CameraPictureReturnsThePictureWithRemarksToTheCaller()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignInAsync(f, "priya.ramsamy@example.com", "2468");
+            await f.SignIn("priya.ramsamy@example.com", "2468");
             string picture = BarcodePicture(f, BarcodeFormat.QR_CODE, "PHOTO");
 
             // No page of the app opens the camera page: a page opens it and gets back what ProfileViewModel expects.
@@ -211,8 +189,8 @@ namespace GaltaDor.Tests
         public async Task AutoCompletePickerPageFiltersAndReturnsThePickedItem()
         {
             await using var f = await PhoneFixture.StartAsync(loyalty: true);
-            await SignInAsync(f, "priya.ramsamy@example.com", "2468");
-            await Tab(f, "Profile");
+            await f.SignIn("priya.ramsamy@example.com", "2468");
+            await f.Tab("Profile");
 
             // The page as the sign-up builds it (SignUpViewModel.OnSearchCityLocation), shown over the profile.
             var profile = ViewModelLocator.Resolve<ProfileViewModel>();

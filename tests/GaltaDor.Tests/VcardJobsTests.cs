@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using GaltaDor.ViewModels;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
-using ZXing;
 using ZXing.Net.Mobile.Forms;
 
 #endregion
@@ -20,42 +18,22 @@ namespace GaltaDor.Tests
     {
         #region Helpers
 
-        /// <summary>
-        /// A new process has new view models, but the locator keeps them as static singletons that outlive a phone
-        /// in this test process (and stay bound to its page): they are made anew whenever a phone starts here.
-        /// </summary>
-        private static void StartPhone(PhoneFixture f)
-        {
-            ViewModelLocator.CleanupAllViewModels();
-            f.StartPhone();
-        }
-
         private static async Task<PhoneFixture> SignedInAsync()
         {
-            ViewModelLocator.CleanupAllViewModels();
             var f = await PhoneFixture.StartAsync();
-            await f.Act("type", "Email or Mobile", "alex.morgan@example.com");
-            await f.Phone.Run("type 2 1234");
-            await f.Act("tap", "Sig In");
+            await f.SignIn("alex.morgan@example.com", "1234");
             Assert.Contains("(VcardView)", f.Screen());
             return f;
         }
 
         private static System.Text.Json.Nodes.JsonObject ServerCard(PhoneFixture f) => f.Store.FindByIdentifier("alex.morgan@example.com").Vcards[0].AsObject();
 
-        /// <summary>What the QR pop-up's code reads, decoded from its drawn PNG (null when nothing is drawn).</summary>
-        private static string DecodeQr(PhoneFixture f)
+        /// <summary>The value of the QR pop-up's code.</summary>
+        private static string QrValue(PhoneFixture f) => f.Phone.MainThread.Invoke(() =>
         {
-            var png = f.Phone.MainThread.Invoke(() =>
-            {
-                IEnumerable<Element> all(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(all));
-                return all(f.Phone.CurrentScreen().Page).OfType<ZXingBarcodeImageView>().Single().BarcodePng;
-            });
-            if (png == null) return null;
-            using var bitmap = SKBitmap.Decode(png).Copy(SKColorType.Rgba8888);
-            var source = new RGBLuminanceSource(bitmap.Bytes, bitmap.Width, bitmap.Height, RGBLuminanceSource.BitmapFormat.RGBA32);
-            return new BarcodeReaderGeneric { Options = { PureBarcode = true } }.Decode(source)?.Text;
-        }
+            IEnumerable<Element> all(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(all));
+            return all(f.Phone.CurrentScreen().Page).OfType<ZXingBarcodeImageView>().Single().BarcodeValue;
+        });
 
         #endregion
 
@@ -73,7 +51,7 @@ namespace GaltaDor.Tests
                 ServerCard(f)["JobTitle"] = "Managing Director";
                 f.Store.FindByIdentifier("alex.morgan@example.com").Documents[0]["Description"] = "Annual report";
             }
-            StartPhone(f);
+            f.StartPhone();
             Assert.Contains("Head of Partnerships", f.Screen());
             Assert.Contains("Company profile", f.Screen());
 
@@ -90,12 +68,12 @@ namespace GaltaDor.Tests
             Assert.DoesNotContain("barcode", f.Screen());
 
             await f.Act("tap", "F0432");
-            Assert.Equal(ServerCard(f)["VcardData"].ToString(), DecodeQr(f));
+            Assert.Equal(ServerCard(f)["VcardData"].ToString(), QrValue(f));
 
             await f.Act("tap", "[ Website ]");
-            Assert.Equal("https://bcard.example.com/alex-morgan", DecodeQr(f));
+            Assert.Equal("https://bcard.example.com/alex-morgan", QrValue(f));
             await f.Act("tap", "[ Contact ]");
-            Assert.Equal(ServerCard(f)["VcardData"].ToString(), DecodeQr(f));
+            Assert.Equal(ServerCard(f)["VcardData"].ToString(), QrValue(f));
 
             await f.Act("tap", "Close");
             Assert.DoesNotContain("barcode", f.Screen());

@@ -3,7 +3,6 @@
 using JalteTo.Mobile.Core.Resources;
 using JalteTo.Mobile.Core.Services;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using Xamarin.Forms;
 
@@ -12,35 +11,11 @@ using Xamarin.Forms;
 namespace JalteTo.Mobile.Core.Exceptions
 {
     /// <summary>
-    /// LogException records an error; HandleException records it and tells the user. Neither throws,
+    /// LogException writes an error to the debug output; HandleException writes it and tells the user. Neither throws,
     /// and both may be called off the UI thread.
     /// </summary>
     public static class ExceptionHandler
     {
-        #region Fields
-
-        private static readonly List<ExceptionLog> _exceptionLogs = new List<ExceptionLog>();
-
-        #endregion
-
-        #region Properties
-
-        /// <summary>
-        /// The records kept on the device; none of them is synced, as no route takes them.
-        /// </summary>
-        public static IReadOnlyList<ExceptionLog> ExceptionLogs
-        {
-            get
-            {
-                lock (_exceptionLogs)
-                {
-                    return _exceptionLogs.ToArray();
-                }
-            }
-        }
-
-        #endregion
-
         #region Methods
 
         public static void HandleException(this Exception ex)
@@ -70,23 +45,6 @@ namespace JalteTo.Mobile.Core.Exceptions
             try
             {
                 Debug.WriteLine(ex);
-
-                // The record asks the running BaseApp for the user; before the app exists it cannot
-                // be made, and the error is only written to the debug output above.
-                var exceptionLog = new ExceptionLog()
-                {
-                    Message = ex?.Message,
-                    StackTrace = ex?.StackTrace,
-                    ExtraInfo = ex?.InnerException?.ToString(),
-                    ExceptionType = ex?.GetType().FullName,
-                    LogDate = DateTimeOffset.Now,
-                    IsSynced = false
-                };
-
-                lock (_exceptionLogs)
-                {
-                    _exceptionLogs.Add(exceptionLog);
-                }
             }
             catch (Exception)
             {
