@@ -133,11 +133,15 @@ namespace GaltaDor.Tests
             Assert.Equal("Export", (string)posted["Department"]);
             Assert.StartsWith(f.ApiUrl + "media/", (string)posted["MediaFileUrl_BusinessCardThumbnail"]);
 
-            // The saved contact opens for editing; its picture opens full screen.
+            // The saved contact opens for editing, its row shows the edit, and its picture opens full screen.
             Assert.Contains("image:", Line(f, "Nadia PERRIN"));
             await f.Act("tap", "Nadia PERRIN");
             Assert.Contains("(ContactScanResultView)", f.Screen());
             Assert.Contains(": Export", f.Screen());
+            await f.Phone.Run($"type {Entry(f, "Job Title")} Export Director");
+            await f.Act("tap", "Save");
+            Assert.Contains("Export Director", Line(f, "Nadia PERRIN"));
+            await f.Act("tap", "Nadia PERRIN");
             await f.Act("tap", "image:");
             Assert.Contains("(MediaImageView)", f.Screen());
             Assert.Contains("image: (picture)", f.Screen());

@@ -71,6 +71,9 @@ namespace GaltaDor.Tests
             Assert.Contains("Email | " + Priya, f.Screen());
             Assert.Contains("Date Of Birth | 12 Mar 1990", f.Screen());
 
+            await f.Act("tap", "First Name");
+            await f.Phone.Answer("");
+            Assert.Equal("First Name is required", await DialogAsync(f));
             foreach (var (cell, value) in new[] { ("First Name", "Priyanka"), ("Last Name", "Ram"), ("Mobile", "+230 5999 0000"), ("Address", "9 Rue Royale") })
             {
                 await f.Act("tap", cell);
