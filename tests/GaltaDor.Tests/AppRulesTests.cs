@@ -121,6 +121,13 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
+        public void InitialsSkipAMissingName()
+        {
+            Assert.Equal("P", Newtonsoft.Json.JsonConvert.DeserializeObject<LoyaltyMember>("{\"FirstName\":\"Priya\",\"LastName\":null}").Initials);
+            Assert.Equal("R", Newtonsoft.Json.JsonConvert.DeserializeObject<LoyaltyMember>("{\"FirstName\":null,\"LastName\":\"Ramsamy\"}").Initials);
+        }
+
+        [Fact]
         public void ContactSearchMatchesEmailsDigitsOrText()
         {
             var viewModel = new ContactViewModel(Navigation, null);

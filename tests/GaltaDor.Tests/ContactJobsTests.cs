@@ -97,6 +97,9 @@ namespace GaltaDor.Tests
             Assert.Contains(NotSynced, Line(f, "Zara KHAN"));
             await SyncAsync(f, "Contacts not saved, something went wrong and could not save contacts.");
             lock (f.Store.Gate) foreach (var token in f.Store.Tokens.Values) token.Revoked = false;
+            // Taking the server's list alone keeps the contact that was never uploaded.
+            await ViewModelLocator.Resolve<Services.IContactService>().DownloadItemsAsync();
+            Assert.Contains(await ViewModelLocator.Resolve<Services.IContactService>().GetItemsAsync(false, x => x.FullName == "Zara KHAN"), c => !c.IsSynced);
 
             // Sync: the pending contact goes up, then the server's list replaces the local one.
             await SyncAsync(f, "Contacts have been saved to your device.");

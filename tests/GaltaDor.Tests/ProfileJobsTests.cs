@@ -97,9 +97,25 @@ namespace GaltaDor.Tests
         }
 
         [Fact]
+        public async Task ProfileTheServerDoesNotSendStillOpensItsCells()
+        {
+            await using var f = await PhoneFixture.StartAsync(loyalty: true);
+            await f.SignIn(Priya, "2468");
+            lock (f.Store.Gate) foreach (var token in f.Store.Tokens.Values) token.Revoked = true;
+            await f.Tab("Profile");
+            await f.Act("tap", "Date Of Birth");
+            Assert.Contains("(DatePickerView)", f.Screen());
+        }
+
+        [Fact]
         public async Task EmailChangeGoesThroughOtpAndDuplicatesAreRefused()
         {
             await using var f = await ProfileOfAsync();
+            // Leaving the OTP page keeps the e-mail, and the next change is verified again.
+            await f.Act("tap", "Email");
+            await f.Phone.Answer("priya.x@example.com");
+            await f.Act("tap", "(button)");
+            Assert.Contains("Email | " + Priya, f.Screen());
             await f.Act("tap", "Email");
             await f.Phone.Answer("priya.r@example.com");
             Assert.Equal(Priya, MemberOf(f, Priya).Email);

@@ -165,6 +165,9 @@ namespace GaltaDor.Tests
 
             await f.Act("tap", "[ Next ]");
             await Dialog(f, "Date Of Birth is required");
+            await f.Act("tap", "(icon F004D)");
+            Assert.Contains("priya.ramsamy@example.com", f.Screen());
+            await f.Act("tap", "[ Next ]");
             await f.Act("tap", "City");
             Assert.Contains("Country is required", f.Phone.Toasts);
             await SignUpProfile(f);

@@ -75,7 +75,7 @@ namespace GaltaDor.CustomMap
                                     mapView.MoveCamera(CameraUpdateFactory.NewPositionZoom(new Position(position.Latitude, position.Longitude), mapView.DefaultZoomLevel));
                                 }
                             }
-                            catch (Exception) { }
+                            catch (Exception ex) { JalteTo.Mobile.Core.Exceptions.ExceptionHandler.LogException(ex); }
                         }
                     }
                 }

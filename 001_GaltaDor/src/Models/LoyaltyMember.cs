@@ -31,8 +31,8 @@ namespace GaltaDor.Models
             get
             {
                 string s = "";
-                if (FirstName.Length > 0) s += (FirstName[0]);
-                if (LastName.Length > 0) s += LastName[0];
+                if (FirstName?.Length > 0) s += (FirstName[0]);
+                if (LastName?.Length > 0) s += LastName[0];
                 return s;
             }
         }

@@ -176,6 +176,10 @@ namespace GaltaDor.Services
                             local.SyncedAt = DateTimeOffset.Now;
                             return x;
                         }).ToList();
+
+                        // Local rows never uploaded are written back with the server's, so clearing the table keeps them.
+                        if (clearExisting)
+                            liveData.AddRange((await GetItemsNotSyncedAsync()).Where(x => !liveData.Any(l => (l as BaseModelTable).GUID == (x as BaseModelTable).GUID)));
                     }
 
                     await InsertRangeLocalAsync(liveData, clearExisting);
@@ -370,9 +374,7 @@ namespace GaltaDor.Services
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
         }
 
@@ -443,10 +445,10 @@ namespace GaltaDor.Services
 
                         transaction.Commit();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         transaction.Rollback();
-                        ExceptionHandler.HandleException(ex);
+                        throw;
                     }
                 });
             }
@@ -541,8 +543,7 @@ namespace GaltaDor.Services
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
         }
         #endregion

@@ -118,12 +118,13 @@ namespace GaltaDor.Services
 
                 if (res == null)
                 {
-                    Functions.Analytics_TrackEvent("Logout_3_Failed ", null);
+                    Functions.Analytics_TrackEvent("Logout_3_Failed", null);
                 }
 
                 App.SettingsService.Logout();
 
-                Functions.Analytics_TrackEvent("Logout_2_Completed ", null);
+                if (res != null)
+                    Functions.Analytics_TrackEvent("Logout_2_Completed", null);
 
                 return res;
             }

@@ -35,7 +35,7 @@ namespace GaltaDor.Services
                         }
                         else
                         {
-                            toReturn = GetShell().Navigation.NavigationStack.LastOrDefault();
+                            toReturn = Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
                         }
                     }
                     else
@@ -335,11 +335,11 @@ namespace GaltaDor.Services
                     }
                     else
                     {
-                        var content = page as ContentPageBase;
+                        var content = Application.Current.MainPage as ContentPageBase;
 
                         if (content != null)
                         {
-                            await content.Navigation.PushAsync(page);
+                            await content.Navigation.PushModalAsync(page);
                         }
                     }
                 }
@@ -391,9 +391,9 @@ namespace GaltaDor.Services
                     }
                     await Application.Current.MainPage.Navigation.PopAsync(isAnimated);
                 }
-                if (parameter != null)
+                if (parameter != null && CurrentPageViewModel != null)
                 {
-                    await CurrentPageViewModel?.InitializeAsync(parameter);
+                    await CurrentPageViewModel.InitializeAsync(parameter);
                 }
             }
             catch (Exception ex)
@@ -472,9 +472,9 @@ namespace GaltaDor.Services
             try
             {
                 await Application.Current.MainPage.Navigation.PushPopupAsync(popupPageBase);
-                await (popupPageBase.BindingContext as ViewModelBase).InitializeAsync(parameter);
-
                 PopupStack.Add(popupPageBase);
+
+                await (popupPageBase.BindingContext as ViewModelBase).InitializeAsync(parameter);
             }
             catch (Exception ex)
             {

@@ -13,15 +13,15 @@ namespace GaltaDor.Services
         /// <summary>
         /// Raised when an action is triggered.
         /// </summary>
-        public event EventHandler<MobileNotification> ActionTriggered = (sender, not) =>
+        public event EventHandler<MobileNotification> ActionTriggered = async (sender, not) =>
         {
             // Default handler opens the alert detail page for the notification's ID. Errors from
-            // resolving the navigation service or starting navigation are handled here and do not
+            // resolving the navigation service or from the navigation are handled here and do not
             // reach TriggerAction.
             try
             {
                 var navigationService = ViewModelLocator.Resolve<INavigationService>();
-                navigationService.NavigateToAsync<AlertDetailViewModel>(not.MobileNotificationID);
+                await navigationService.NavigateToAsync<AlertDetailViewModel>(not.MobileNotificationID);
             }
             catch (Exception ex)
             {

@@ -317,9 +317,9 @@ namespace GaltaDor.Services
                 if (httpClient == null)
                     return;
 
-                // The status of the delete response is not checked. Only a missing connection or
-                // token makes this return without sending.
-                await httpClient.DeleteAsync(uri);
+                // Only a missing connection or token makes this return without sending. A failure
+                // status throws, so the caller does not take the delete as done.
+                (await httpClient.DeleteAsync(uri)).EnsureSuccessStatusCode();
             }
             catch (Exception ex)
             {

@@ -783,7 +783,7 @@ namespace GaltaDor.Services
             try
             {
                 // Tags come back as GUID strings in stored order.
-                return JsonConvert.DeserializeObject<List<Guid>>(AzureNotificationTags).Select(x => x.ToString()).ToArray();
+                return (JsonConvert.DeserializeObject<List<Guid>>(AzureNotificationTags) ?? new List<Guid>()).Select(x => x.ToString()).ToArray();
             }
             catch (Exception e)
             {
@@ -806,6 +806,7 @@ namespace GaltaDor.Services
             if (value == null)
             {
                 await Remove(key);
+                return;
             }
             
 
@@ -855,7 +856,7 @@ namespace GaltaDor.Services
             try
             {
                 // Saves only when a non-null entry was actually removed.
-                if (Application.Current.Properties[key] != null)
+                if (Application.Current.Properties.TryGetValue(key, out object stored) && stored != null)
                 {
                     Application.Current.Properties.Remove(key);
                     await Application.Current.SavePropertiesAsync();

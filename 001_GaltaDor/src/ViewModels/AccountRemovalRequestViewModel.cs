@@ -207,8 +207,7 @@ namespace GaltaDor.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {

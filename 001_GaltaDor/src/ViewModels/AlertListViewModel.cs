@@ -145,7 +145,7 @@ namespace GaltaDor.ViewModels
 
         public async void RefreshData(bool forceRefresh = false)
         {
-            if (IsBusy || App.SettingsService.IsGuestUser) return;
+            if (IsBusy || App.SettingsService.IsGuestUser) { IsRefreshingNotifications = false; return; }
             
             try
             {
@@ -238,8 +238,7 @@ namespace GaltaDor.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {

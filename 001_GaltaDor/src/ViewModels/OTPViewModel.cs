@@ -172,8 +172,7 @@ namespace GaltaDor.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
         }
 
@@ -229,7 +228,10 @@ namespace GaltaDor.ViewModels
                     }
 
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex);
+                }
                 finally
                 {
                     if (IsLoading) IsLoading = false;

@@ -172,7 +172,7 @@ namespace GaltaDor.ViewModels
                     else
                     {
                         //reset the email
-                        LoyaltyMember = OriginalLoyaltyMember;
+                        LoyaltyMember = OriginalLoyaltyMember.Clone();
                     }
 
 
@@ -280,7 +280,7 @@ namespace GaltaDor.ViewModels
                 }
                 else
                 {
-                    loyaltyMember = new LoyaltyMember();
+                    LoyaltyMember = new LoyaltyMember();
                 }
 
                 HasProfileChanged = false;
@@ -551,7 +551,10 @@ namespace GaltaDor.ViewModels
                         {
                             await ViewModelLocator.Resolve<ILoyaltyMemberSessionService>().LogoutAsync();
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            ExceptionHandler.HandleException(ex);
+                        }
                     }
 
                     // Check if Logout succeed

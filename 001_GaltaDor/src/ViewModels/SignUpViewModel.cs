@@ -263,8 +263,7 @@ namespace GaltaDor.ViewModels
             }
             catch (Exception e)
             {
-                ExceptionHandler.LogException(e);
-                throw e;
+                ExceptionHandler.HandleException(e);
             }
             finally
             {
@@ -376,7 +375,7 @@ namespace GaltaDor.ViewModels
         {
             try
             {
-                if (ValidateStep())
+                if (increment < 0 || ValidateStep())
                 {
                     CurrentSignUpStep += increment;
                 }

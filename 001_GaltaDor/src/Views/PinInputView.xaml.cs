@@ -60,8 +60,7 @@ namespace GaltaDor.Views
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
         }
 

@@ -35,10 +35,10 @@ namespace BCard.Droid.CustomRenderers
             for (var i = 0; i < ChildCount; i++)
             {
                 var child = GetChildAt(i);
-                if (child is Android.Widget.Toolbar)
+                if (child is AndroidX.AppCompat.Widget.Toolbar)
                     continue;
 
-                child.Layout(0, 0, r, b);
+                child.Layout(0, 0, r - l, height);
             }
         }
     }

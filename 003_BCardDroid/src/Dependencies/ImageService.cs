@@ -19,28 +19,31 @@ namespace BCard.Droid.Dependencies
                 InJustDecodeBounds = true,
 
             };
+            BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options);
             options.InSampleSize = CalculateInSampleSize(options, (int)width, (int)height);
             options.InJustDecodeBounds = false;
 
-            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
+            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options);
             // The int cast truncates sizes (199.9 becomes 199). Filter false gives
             // nearest-neighbour scaling.
             Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
 
             using MemoryStream ms = new MemoryStream();
             resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+            originalImage.Recycle();
+            resizedImage.Recycle();
             return ms.ToArray();         
         }
 
         /// <summary>
-        /// Result is a power of two, at least 4. For 4000×3000 into 200×200: halves 2000×1500, then
-        /// 500×375 at 4, 250×187 at 8, so 8.
+        /// Result is a power of two, at least 1. For 4000×3000 into 200×200: halves 2000×1500, then
+        /// 1000×750 at 2, 500×375 at 4, 250×187 at 8, so 8.
         /// </summary>
         public int CalculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
         {
             int height = options.OutHeight;
             int width = options.OutWidth;
-            int inSampleSize = 4;
+            int inSampleSize = 1;
 
             if (height > reqHeight || width > reqWidth)
             {

@@ -27,7 +27,7 @@ namespace BCard.Droid.Services
         private IDeviceInstallationService DeviceInstallationService => _deviceInstallationService ?? (_deviceInstallationService = ServiceContainer.Resolve<IDeviceInstallationService>());
 
         // The token is stored before the refresh starts. The refresh is not awaited, and a fault
-        // is rethrown inside the continuation, not to this caller.
+        // is handled inside the continuation, not by this caller.
         public override void OnNewToken(string token)
         {
             DeviceInstallationService.Token = token;
@@ -36,7 +36,7 @@ namespace BCard.Droid.Services
             {
                 if (task.IsFaulted)
                 {
-                    throw task.Exception;
+                    ExceptionHandler.HandleException(task.Exception);
                 }
             });
         }
@@ -58,11 +58,10 @@ namespace BCard.Droid.Services
                     var title = messageData.Where(x => x.Key == "title").FirstOrDefault().Value;
                     var body = messageData.Where(x => x.Key == "body").FirstOrDefault().Value;
                     var tag = messageData.Where(x => x.Key == "tag").FirstOrDefault().Value;
-                    // Id stays 0 when missing or empty. A non-numeric id throws in Parse; the
-                    // catch below then leaves Title, Body and Tag empty, so the else branch runs.
+                    // Id stays 0 when missing, empty or non-numeric; Title, Body and Tag are still set.
                     if (id is not null && id.Length > 0)
                     {
-                        notification.Id = Int32.Parse(id);
+                        notification.Id = Int32.TryParse(id, out var parsedId) ? parsedId : 0;
                     }
                     notification.Title = title;
                     notification.Body = body;
@@ -106,9 +105,9 @@ namespace BCard.Droid.Services
                 // From Android 12 (S) a PendingIntent must declare mutability; older versions get
                 // UpdateCurrent alone.
                 intentFlags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
-                // All alerts share request code 0, and UpdateCurrent overwrites that
-                // PendingIntent's extras with the latest id and tag.
-                var pendingIntent = PendingIntent.GetActivity(this, 0, intent, intentFlags);
+                // The alert's id is the request code, so each id keeps its own PendingIntent and
+                // UpdateCurrent only overwrites the extras of an alert with the same id.
+                var pendingIntent = PendingIntent.GetActivity(this, notification.Id, intent, intentFlags);
 
                 var notificationManager = (NotificationManager)GetSystemService(NotificationService);
                 var notificationBuilder = new Notification.Builder(this, "zentador-alerts")
