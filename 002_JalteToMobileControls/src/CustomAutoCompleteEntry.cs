@@ -295,6 +295,9 @@ namespace JalteTo.Mobile.Controls
 
                 this.txtSearch.Completed -= TxtSearch_Completed;
                 this.txtSearch.Completed += TxtSearch_Completed;
+
+                this.txtSearch.Focused -= TxtSearch_Focused;
+                this.txtSearch.Focused += TxtSearch_Focused;
             }
             catch (Exception ex)
             {
@@ -339,7 +342,7 @@ namespace JalteTo.Mobile.Controls
                     {
                         dataSource = dataSource.Select(x =>
                         {
-                            x.PickerDisplayText = x.GetType().GetProperty(DisplayMemberPath).GetValue(x, null).ToString();
+                            x.PickerDisplayText = x.GetType().GetProperty(DisplayMemberPath).GetValue(x, null)?.ToString() ?? string.Empty;
                             return x;
                         }).ToList();
 
@@ -383,7 +386,7 @@ namespace JalteTo.Mobile.Controls
                     {
                         if (item is BaseModel baseModel)
                         {
-                            if (baseModel.IsAutoCompleteGeneratedItem)
+                            if (baseModel.IsAutoCompleteGeneratedItem && BaseModelType != null)
                             {
                                 object allowedUnreferecedParameter = Activator.CreateInstance(BaseModelType);
                                 allowedUnreferecedParameter.GetType().GetProperty(DisplayMemberPath).SetValue(allowedUnreferecedParameter, baseModel.PickerDisplayText);

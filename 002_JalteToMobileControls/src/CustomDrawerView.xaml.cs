@@ -190,6 +190,7 @@ namespace JalteTo.Mobile.Controls
                         y = drawer.TranslationY;
                         up = false;
                         down = false;
+                        isTurnY = false;
 
                         break;
                 }

@@ -95,6 +95,7 @@ namespace JalteTo.Mobile.Controls
             set
             {
                 _subContent = value;
+                subContentGrid.Children.Clear();
                 if (value != null)
                 {
                     subContentGrid.Children.Add(value);

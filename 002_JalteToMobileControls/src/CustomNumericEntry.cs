@@ -271,9 +271,13 @@ namespace JalteTo.Mobile.Controls
                 {
                     Text = Value.Value.ToString("N" + DecimalPlaces.Value);
                 }
+                else if(Value == null && AllowBlankText)
+                {
+                    Text = string.Empty;
+                }
                 else
                 {
-                    Text = (Value ?? 0).ToString("N");
+                    Text = (Value ?? 0).ToString("N" + DecimalPlaces);
                 }
             }
             catch(Exception ex)
@@ -333,7 +337,6 @@ namespace JalteTo.Mobile.Controls
             {
                 if(!ShouldReactToTextChanged)
                 {
-                    Text = e.OldTextValue;
                     return;
                 }
 

@@ -59,10 +59,12 @@ namespace JalteTo.Mobile.Controls
             {
                 // Stays true for empty or null text, so clearing the field is accepted.
                 bool retval = true;
-                // Null text counts as empty. Exactly four characters runs the command with a null
-                // parameter, without the digit check and without the base handler.
-                if (newValue.EmptyIfNull().Length == 4)
+                // Null text counts as empty. Exactly four digits run the base handler and then the
+                // command with a null parameter; four characters that are not all digits are rejected below.
+                if (newValue.EmptyIfNull().Length == 4 && Regex.IsMatch(newValue, @"^[0-9]+$"))
                 {
+                    base.OnTextChanged(oldValue, newValue);
+
                     if ((CommandPinCompleted != null) && CommandPinCompleted.CanExecute(null))
                     {
                         CommandPinCompleted.Execute(null);

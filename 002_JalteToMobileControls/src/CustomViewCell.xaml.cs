@@ -168,9 +168,9 @@ namespace JalteTo.Mobile.Controls
             {
                 var control = (CustomViewCell)bindable;
 
-                if (newValue != null && control != null)
+                if (control != null)
                 {
-                    string value = newValue.ToString();
+                    string value = newValue?.ToString();
 
                     if (control.IsPassword)
                     {

@@ -29,8 +29,8 @@ namespace JalteTo.Mobile.Core
         #region Logout
 
         public const string Logout_1_Request = "Logout_1_Request";
-        public const string Logout_2_Completed = "Logout_2_Completed ";
-        public const string Logout_3_Failed = "Logout_3_Failed ";
+        public const string Logout_2_Completed = "Logout_2_Completed";
+        public const string Logout_3_Failed = "Logout_3_Failed";
 
         #endregion
     }

@@ -25,6 +25,21 @@ namespace GaltaDor.Tests
             public string Description { get; set; }
         }
 
+        /// <summary>The phone's platform, for controls that lay out per platform.</summary>
+        public class AndroidPlatformServices : CoreTests.TestPlatformServices
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+                => targetMethod.Name == "get_RuntimePlatform" ? Device.Android : base.Invoke(targetMethod, args);
+        }
+
+        /// <summary>Animations off, as on the phone: each one finishes at once.</summary>
+        private class AnimationsOffTicker : Ticker
+        {
+            public override bool SystemEnabled => false;
+            protected override void EnableTimer() { }
+            protected override void DisableTimer() { }
+        }
+
         [Fact]
         public void ConvertersFollowTheirRules()
         {
@@ -68,7 +83,8 @@ namespace GaltaDor.Tests
         public void CustomPinEntryKeepsOnlyUpToFourDigits()
         {
             int completed = 0;
-            var entry = new CustomPinEntry { CommandPinCompleted = new Command(() => completed++) };
+            var texts = new List<string>();
+            var entry = new CustomPinEntry { CommandPinCompleted = new Command(() => completed++), CommandTextChanged = new Command<string>(texts.Add) };
 
             entry.Text = "12";
             entry.Text = "12a";
@@ -77,9 +93,14 @@ namespace GaltaDor.Tests
             entry.Text = "12345";
             Assert.Equal("12", entry.Text);
 
+            entry.Text = "abcd";
+            Assert.Equal("12", entry.Text);
+            Assert.Equal(0, completed);
+
             entry.Text = "1234";
             Assert.Equal("1234", entry.Text);
             Assert.Equal(1, completed);
+            Assert.Equal("1234", texts.Last());
         }
 
         [Fact]
@@ -96,6 +117,13 @@ namespace GaltaDor.Tests
 
             entry.Text = (12.5m).ToString(CultureInfo.CurrentCulture);
             Assert.Equal((12.5m).ToString(CultureInfo.CurrentCulture), entry.Text);
+
+            // Not reacting to text changes leaves the typed text as it is, once
+            int changes = 0;
+            entry.TextChanged += (sender, e) => Assert.True(++changes < 10, "The text keeps changing");
+            entry.ShouldReactToTextChanged = false;
+            entry.Text = "12x";
+            Assert.Equal("12x", entry.Text);
         }
 
         [Fact]
@@ -106,7 +134,8 @@ namespace GaltaDor.Tests
             {
                 new Item { Description = "Banana" },
                 new Item { Description = "Mango" },
-                new Item { Description = "Cherry" }
+                new Item { Description = "Cherry" },
+                new Item { Description = null }
             };
             var collectionView = ((Grid)autoComplete.Content).Children.OfType<CollectionView>().Single();
 
@@ -118,7 +147,55 @@ namespace GaltaDor.Tests
             Assert.Equal("an", shown.First(x => x.IsAutoCompleteGeneratedItem).PickerDisplayText);
 
             autoComplete.SearchEntry.Text = "";
-            Assert.Equal(3, ((IEnumerable<BaseModel>)collectionView.ItemsSource).Count());
+            Assert.Equal(4, ((IEnumerable<BaseModel>)collectionView.ItemsSource).Count());
+        }
+
+        [Fact]
+        public void CustomAutoCompleteEntryFromMarkupRunsItsCommandWithTheTypedText()
+        {
+            var selected = new List<object>();
+            var autoComplete = new CustomAutoCompleteEntry { DisplayMemberPath = nameof(Item.Description), CommandItemSelected = new Command<object>(selected.Add) };
+            autoComplete.ItemsSource = new List<Item> { new Item { Description = "Banana" } };
+            var collectionView = ((Grid)autoComplete.Content).Children.OfType<CollectionView>().Single();
+
+            autoComplete.SearchEntry.Text = "Kiwi";
+            collectionView.SelectedItem = ((IEnumerable<BaseModel>)collectionView.ItemsSource).Single(x => x.IsAutoCompleteGeneratedItem);
+
+            Assert.Equal("Kiwi", Assert.IsAssignableFrom<BaseModel>(Assert.Single(selected)).PickerDisplayText);
+        }
+
+        [Fact]
+        public void CustomDrawerViewStaysOpenAfterASecondSwipeUp()
+        {
+            Device.PlatformServices = DispatchProxy.Create<IPlatformServices, AndroidPlatformServices>();
+            Ticker.SetDefault(new AnimationsOffTicker());
+            try
+            {
+                var layout = (RelativeLayout)((Grid)new CustomDrawerView().Content).Children[0];
+                var backdrop = layout.Children[1];
+                var drawer = layout.Children[2];
+                var pan = (IPanGestureController)drawer.GestureRecognizers[0];
+                void Swipe(params double[] totalsY)
+                {
+                    foreach (var totalY in totalsY)
+                        pan.SendPan(drawer, 0, totalY, 1);
+                    pan.SendPanCompleted(drawer, 1);
+                }
+
+                Swipe(-20, -100);
+                Assert.False(backdrop.InputTransparent);
+
+                // The finger first moves a little down, within the dead zone, then up
+                Swipe(2, -20, -100);
+                Assert.False(backdrop.InputTransparent);
+
+                Swipe(20, 100);
+                Assert.True(backdrop.InputTransparent);
+            }
+            finally
+            {
+                Ticker.SetDefault(null);
+            }
         }
     }
 }

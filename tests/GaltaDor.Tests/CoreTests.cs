@@ -1,8 +1,11 @@
+using JalteTo.Mobile.Core.Base;
 using JalteTo.Mobile.Core.Helpers;
 using JalteTo.Mobile.Core.Validations;
 using System;
+using System.Linq;
 using System.Reflection;
 using TinyIoC;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace GaltaDor.Tests
@@ -58,6 +61,39 @@ namespace GaltaDor.Tests
 
             Assert.DoesNotContain(guid, encrypted);
             Assert.Equal(guid, Encryption_V2.Decrypt(encrypted, "qr-key"));
+        }
+
+        [Fact]
+        public void ToDecimalFloorCutsToTheGivenDecimalPlaces()
+        {
+            Assert.Equal(1.23m, Functions.ToDecimalFloor(1.239m, 2));
+            Assert.Equal(1.2m, Functions.ToDecimalFloor(1.239m, 1));
+            Assert.Equal(1m, Functions.ToDecimalFloor(1.239m, 0));
+        }
+
+        [Fact]
+        public void ViewModelListensToConnectivityOnlyWhileItsViewIsShown()
+        {
+            var connectivityChanged = typeof(Connectivity).GetField(nameof(Connectivity.ConnectivityChanged), BindingFlags.NonPublic | BindingFlags.Static);
+            var viewModel = new ViewModelBase(null);
+            bool Listens() => ((Delegate)connectivityChanged.GetValue(null))?.GetInvocationList().Any(x => x.Target == viewModel) == true;
+
+            Assert.True(Listens());
+            viewModel.OnViewDisappearing();
+            Assert.False(Listens());
+
+            try
+            {
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                viewModel.OnViewAppearing();
+                Assert.True(Listens());
+                Assert.Equal(NetworkAccess.None, viewModel.CurrentNetworkAccess);
+            }
+            finally
+            {
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                viewModel.OnViewDisappearing();
+            }
         }
 
         [Fact]

@@ -182,7 +182,8 @@ namespace JalteTo.Mobile.Core.Base
                 OnConnectivityChanged(Connectivity.NetworkAccess);
 
                 // ConnectivityChanged is a static event; removing first keeps this instance
-                // subscribed at most once, and the subscription keeps it referenced.
+                // subscribed at most once, and the subscription keeps it referenced until its view
+                // disappears (OnViewDisappearing).
                 Connectivity.ConnectivityChanged -= OnConnectivityChanged;
                 Connectivity.ConnectivityChanged += OnConnectivityChanged;
             }
@@ -329,16 +330,26 @@ namespace JalteTo.Mobile.Core.Base
         }
 
         /// <summary>
-        /// Called by ContentPageBase and PopupPageBase before their base appearing logic.
+        /// Called by ContentPageBase and PopupPageBase before their base appearing logic. Listens to
+        /// connectivity again, first catching up with a change made while the view was away.
         /// </summary>
         public virtual void OnViewAppearing()
         {
-            
+            if (CurrentNetworkAccess != Connectivity.NetworkAccess)
+            {
+                OnConnectivityChanged(Connectivity.NetworkAccess);
+            }
+
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            Connectivity.ConnectivityChanged += OnConnectivityChanged;
         }
 
+        /// <summary>
+        /// Stops listening to connectivity, so that the static event does not keep this instance alive.
+        /// </summary>
         public virtual void OnViewDisappearing()
         {
-            
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
         }
 
         #endregion

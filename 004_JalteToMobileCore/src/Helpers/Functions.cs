@@ -192,7 +192,8 @@ namespace JalteTo.Mobile.Core.Helpers
             decimal result = 0;
             if (decimals > 0)
             {
-                result = (Math.Truncate(value * decimals * 10)) / (decimals * 10);
+                decimal factor = (decimal)Math.Pow(10, (double)decimals);
+                result = (Math.Truncate(value * factor)) / factor;
             }
             else
             {
