@@ -16,6 +16,7 @@ namespace Plugin.Media
     {
         public bool IsCameraAvailable => false;
         public bool IsTakePhotoSupported => false;
+        public bool IsTakeVideoSupported => false;
         public bool IsPickPhotoSupported => false;
 
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Task.FromResult<MediaFile>(null);
@@ -30,6 +31,7 @@ namespace Plugin.Media.Abstractions
     {
         bool IsCameraAvailable { get; }
         bool IsTakePhotoSupported { get; }
+        bool IsTakeVideoSupported { get; }
         bool IsPickPhotoSupported { get; }
 
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);

@@ -615,7 +615,7 @@ namespace JalteTo.Mobile.Core.Helpers
         {
             try
             {
-                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakeVideoSupported)
                 {
                     return null;
                 }
