@@ -1,7 +1,10 @@
 #region using
 
+using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using GaltaDor.Models;
@@ -141,6 +144,14 @@ namespace GaltaDor.Tests
             await f.Phone.Run($"type {Entry(f, "Job Title")} Export Director");
             await f.Act("tap", "Save");
             Assert.Contains("Export Director", Line(f, "Nadia PERRIN"));
+
+            // A new picture of the saved contact gets its own thumbnail.
+            var thumbnail = (string)ServerContact(f, "Nadia PERRIN")["MediaFileUrl_BusinessCardThumbnail"];
+            await f.Act("tap", "Nadia PERRIN");
+            await f.Act("tap", "Picture Gallery");
+            await f.Phone.Answer(DrawCard(f, "card2.png", "Nadia Perrin", "Export Director"));
+            await f.Act("tap", "Save");
+            Assert.NotEqual(thumbnail, (string)ServerContact(f, "Nadia PERRIN")["MediaFileUrl_BusinessCardThumbnail"]);
             await f.Act("tap", "Nadia PERRIN");
             await f.Act("tap", "image:");
             Assert.Contains("(MediaImageView)", f.Screen());
@@ -201,6 +212,29 @@ namespace GaltaDor.Tests
             await f.Act("tap", "Take A Picture");
             await f.Phone.Answer(blank);
             Assert.Equal("Business card not recognized.", f.Phone.Dialogs.Single().Message);
+            await f.Phone.Answer("OK");
+
+            // While a picture's analysis waits for a server that does not answer, even after back closes
+            // its popup, Scan starts no second analysis.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            App.SettingsService.DocumentIntelligenceEndpoint = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/";
+            f.Phone.Timeout = TimeSpan.FromSeconds(2);
+            try
+            {
+                await f.Act("tap", "Take A Picture");
+                await f.Phone.Answer(card);
+                Assert.Contains("(PopupLoadingView)", f.Screen());
+                await f.Phone.Run("back");
+                await f.Act("tap", "Scan");
+                Assert.DoesNotContain("PopupLoadingView", f.Screen());
+            }
+            finally
+            {
+                silent.Stop();
+                f.Phone.Timeout = TimeSpan.FromSeconds(60);
+                await f.Phone.WaitIdleAsync();
+            }
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JalteTo.Mobile.Core.Exceptions;
+using JalteTo.Mobile.Core.Extensions;
 using JalteTo.Mobile.Core.Helpers;
 using GaltaDor.Models;
 using GaltaDor.Services;
@@ -91,15 +92,18 @@ namespace GaltaDor.Services
 
                             if (item.Media_BusinessCardImage != null)
                             {
+                                // An image whose GUID differs from the stored one is a new image.
+                                bool isNewImage = item.MediaFileGUID_BusinessCardImage != item.Media_BusinessCardImage.GUID;
+
                                 // The GUID is copied before the contact row is written, so the
                                 // stored contact points at the media row saved here.
                                 item.MediaFileGUID_BusinessCardImage = item.Media_BusinessCardImage.GUID;
                                 transaction.InsertOrReplace(item.Media_BusinessCardImage);
 
                                 // A thumbnail is generated only when there is an image with bytes
-                                // and no thumbnail was supplied. Without an image, neither media
-                                // row is written.
-                                if (item.Media_BusinessCardThumbnail == null && item.Media_BusinessCardImage.MediaBytes != null)
+                                // and no thumbnail was supplied, or the stored one belongs to an
+                                // earlier image. Without an image, neither media row is written.
+                                if ((item.Media_BusinessCardThumbnail == null || isNewImage && item.Media_BusinessCardThumbnail.GUID == item.MediaFileGUID_BusinessCardThumbnail) && item.Media_BusinessCardImage.MediaBytes != null)
                                 {
                                     Media thumbnail = MediaFunctions.GenerateThumbnail(App.SettingsService.LoyaltyMemberID, item.Media_BusinessCardImage.MediaBytes, item.Media_BusinessCardImage.FileExtension);
                                     // GenerateThumbnail can return null. The contact then keeps
@@ -111,7 +115,12 @@ namespace GaltaDor.Services
                                         transaction.InsertOrReplace(item.Media_BusinessCardThumbnail);
                                     }
                                 }
-
+                                else if (item.Media_BusinessCardThumbnail != null)
+                                {
+                                    // A supplied thumbnail is written and linked like the image.
+                                    item.MediaFileGUID_BusinessCardThumbnail = item.Media_BusinessCardThumbnail.GUID;
+                                    transaction.InsertOrReplace(item.Media_BusinessCardThumbnail);
+                                }
                             }
 
                             transaction.InsertOrReplace(item);
@@ -294,25 +303,27 @@ namespace GaltaDor.Services
         /// <summary>
         /// Server-side version of SearchLocalAsync with the same input rules. "%25" is the
         /// URL-encoded '%', so "ann" is sent as FullName:like:'%25ann%25' and the server matches
-        /// '%ann%'. The module is LoyaltyMemberContact, not the type name, and results are sorted
-        /// by FullName.
+        /// '%ann%'. The text itself goes with its quotes doubled and URL-escaped, so it stays one
+        /// value of the filter and of the query string. The module is LoyaltyMemberContact, not the
+        /// type name, and results are sorted by FullName.
         /// </summary>
         public async Task<List<Contact>> SearchLiveAsync(string searchText, int? per_page = null, int? page = null)
         {
             try
             {
                 string criteria = "";
+                string text = Uri.EscapeDataString(searchText.SanitizeSearchText());
                 if (searchText.Contains('@'))
                 {
-                    criteria = "Email:like:'%25" + searchText + "%25'";
+                    criteria = "Email:like:'%25" + text + "%25'";
                 }
                 else if (searchText.All(char.IsDigit))
                 {
-                    criteria = "MobilePhone:like:'%25" + searchText + "%25':or:WorkPhone:like:'%25" + searchText + "%25'";
+                    criteria = "MobilePhone:like:'%25" + text + "%25':or:WorkPhone:like:'%25" + text + "%25'";
                 }
                 else
                 {
-                    criteria = "FullName:like:'%25" + searchText + "%25':or:Email:like:'%25" + searchText + "%25':or:Company:like:'%25" + searchText + "%25':or:JobTitle:like:'%25" + searchText + "%25':or:Department:like:'%25" + searchText + "%25'";
+                    criteria = "FullName:like:'%25" + text + "%25':or:Email:like:'%25" + text + "%25':or:Company:like:'%25" + text + "%25':or:JobTitle:like:'%25" + text + "%25':or:Department:like:'%25" + text + "%25'";
                 }
 
                 return await ViewModelLocator.Resolve<IGenericService>().GetItemsLiveAsync_Search<Contact>(criteria, per_page, page, sort_by: "FullName", moduleName: "LoyaltyMemberContact");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using GaltaDor.Models;
+using JalteTo.Mobile.Core.Extensions;
 using Xamarin.Essentials;
 
 namespace GaltaDor.Services
@@ -65,10 +66,11 @@ namespace GaltaDor.Services
                 vcard.Append(NewLine);
             }
 
-            if (includePictureBytes && !string.IsNullOrEmpty(contact.PhotoUrl))
+            // A photo that cannot be downloaded gives no bytes, and then no photo property is written.
+            var base64Image = includePictureBytes && !string.IsNullOrEmpty(contact.PhotoUrl) ? ConvertImageURLToBase64(contact.PhotoUrl) : string.Empty;
+            if (base64Image.Length > 0)
             {
                 vcard.Append(PhotoPrefix);
-                var base64Image = ConvertImageURLToBase64(contact.PhotoUrl);
                 vcard.Append(base64Image);
                 vcard.Append(NewLine);
                 vcard.Append(NewLine);
@@ -108,7 +110,9 @@ namespace GaltaDor.Services
         {
             string vcard = CreateVCard(contact, true);
 
-            string vcardPath = System.IO.Path.Combine(FileSystem.CacheDirectory, contact.FormattedName + ".vcf");
+            // Characters a file name cannot hold, path separators included, become '_', so the file stays in the cache folder.
+            string fileName = string.Join("_", contact.FormattedName.EmptyIfNull().Split(Path.GetInvalidFileNameChars()));
+            string vcardPath = System.IO.Path.Combine(FileSystem.CacheDirectory, (fileName.Length > 0 ? fileName : "vcard") + ".vcf");
 
             System.IO.File.WriteAllText(vcardPath, vcard);
 
@@ -151,7 +155,17 @@ namespace GaltaDor.Services
                 using (BinaryReader br = new BinaryReader(_stream))
                 {
                     int len = (int)(httpWebReponse.ContentLength);
-                    buf = br.ReadBytes(len);
+                    if (len < 0)
+                    {
+                        // A chunked answer reports no length (-1): the stream is read to its end.
+                        MemoryStream ms = new MemoryStream();
+                        _stream.CopyTo(ms);
+                        buf = ms.ToArray();
+                    }
+                    else
+                    {
+                        buf = br.ReadBytes(len);
+                    }
                     br.Close();
                 }
 

@@ -194,7 +194,17 @@ namespace GaltaDor.Services
                 using (BinaryReader br = new BinaryReader(_stream))
                 {
                     int len = (int)(httpWebReponse.ContentLength);
-                    buf = br.ReadBytes(len);
+                    if (len < 0)
+                    {
+                        // A chunked answer reports no length (-1): the stream is read to its end.
+                        MemoryStream ms = new MemoryStream();
+                        _stream.CopyTo(ms);
+                        buf = ms.ToArray();
+                    }
+                    else
+                    {
+                        buf = br.ReadBytes(len);
+                    }
                     br.Close();
                 }
 

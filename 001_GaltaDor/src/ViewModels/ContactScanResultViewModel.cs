@@ -82,7 +82,7 @@ namespace GaltaDor.ViewModels
 
         public ICommand CommandSave => new Xamarin.Forms.Command(() => Save());
 
-        public ICommand CommandAnalyse => new Xamarin.Forms.Command(() => ProcessBusinessCardImage());
+        public ICommand CommandAnalyse => new Xamarin.Forms.Command(async () => await ProcessBusinessCardImage());
 
         public ICommand CommandBusinessCardImageTapped => new Xamarin.Forms.Command(() => ShowImageFullScreen());
 
@@ -156,7 +156,7 @@ namespace GaltaDor.ViewModels
                 // analysed.
                 IsBusy = false;
 
-                ProcessBusinessCardImage();
+                await ProcessBusinessCardImage();
             }
             catch (Exception ex)
             {
@@ -186,7 +186,7 @@ namespace GaltaDor.ViewModels
                 // analysed.
                 IsBusy = false;
 
-                ProcessBusinessCardImage();
+                await ProcessBusinessCardImage();
             }
             catch (Exception ex)
             {
@@ -509,7 +509,7 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        public async void ProcessBusinessCardImage()
+        public async Task ProcessBusinessCardImage()
         {
             try
             {
@@ -589,8 +589,7 @@ namespace GaltaDor.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHandler.LogException(ex);
-                throw ex;
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {

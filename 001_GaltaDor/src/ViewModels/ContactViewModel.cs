@@ -201,7 +201,7 @@ namespace GaltaDor.ViewModels
                 await NavigateToAsync<ContactScanResultViewModel>(media);
 
                 IsBusy = false;                    
-                ViewModelLocator.Resolve<ContactScanResultViewModel>().ProcessBusinessCardImage();
+                await ViewModelLocator.Resolve<ContactScanResultViewModel>().ProcessBusinessCardImage();
             }
             catch (Exception e)
             {
@@ -228,7 +228,7 @@ namespace GaltaDor.ViewModels
                 await NavigateToAsync<ContactScanResultViewModel>(media);
 
                 IsBusy = false;
-                ViewModelLocator.Resolve<ContactScanResultViewModel>().ProcessBusinessCardImage();
+                await ViewModelLocator.Resolve<ContactScanResultViewModel>().ProcessBusinessCardImage();
             }
             catch (Exception e)
             {

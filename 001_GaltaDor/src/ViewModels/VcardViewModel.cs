@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using JalteTo.Mobile.Core.Base;
 using GaltaDor.Services;
 using GaltaDor.Models;
@@ -112,7 +113,7 @@ namespace GaltaDor.ViewModels
             IsQrCodePopUpVisible = false;
         });
 
-        public ICommand CommandPulledToRefreshVcard => new Command(() =>
+        public ICommand CommandPulledToRefreshVcard => new Command(async () =>
         {
             try
             {
@@ -123,7 +124,7 @@ namespace GaltaDor.ViewModels
 
                 IsRefreshing = true;
 
-                RefreshVcard(true);
+                await RefreshVcard(true);
             }
             catch
             {
@@ -242,7 +243,7 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private async void RefreshVcard(bool forceRefresh)
+        private async Task RefreshVcard(bool forceRefresh)
         {
             try
             {
@@ -257,7 +258,7 @@ namespace GaltaDor.ViewModels
                     }
                     else if (forceRefresh == false)
                     {
-                        RefreshVcard(forceRefresh: true);
+                        await RefreshVcard(forceRefresh: true);
                         return;
                     }
                 }
@@ -299,13 +300,13 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void ShareCompanyLocation()
+        private async void ShareCompanyLocation()
         {
             try
             {
                 if (Contact.CompanyMapLocationUrl.EmptyIfNull().Length > 0)
                 {
-                    Xamarin.Essentials.Share.RequestAsync(Contact.CompanyMapLocationUrl, title: Contact.CompanyName);
+                    await Xamarin.Essentials.Share.RequestAsync(Contact.CompanyMapLocationUrl, title: Contact.CompanyName);
                 }
             }
             catch (Exception ex)
@@ -314,13 +315,13 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void ShareDepartmentLocation()
+        private async void ShareDepartmentLocation()
         {
             try
             {
                 if (Contact.DepartmentMapLocationUrl.EmptyIfNull().Length > 0)
                 {
-                    Xamarin.Essentials.Share.RequestAsync(Contact.DepartmentMapLocationUrl, title: Contact.CompanyName);
+                    await Xamarin.Essentials.Share.RequestAsync(Contact.DepartmentMapLocationUrl, title: Contact.CompanyName);
                 }
             }
             catch (Exception ex)
@@ -329,14 +330,14 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void ShareBcard()
+        private async void ShareBcard()
         {
             try
             {
 
                 if (Contact.PublicBcardUrl.EmptyIfNull().Length > 0)
                 {
-                    Xamarin.Essentials.Share.RequestAsync(Contact.PublicBcardUrl, title: Contact.FullName);
+                    await Xamarin.Essentials.Share.RequestAsync(Contact.PublicBcardUrl, title: Contact.FullName);
                 }
             }
             catch (Exception ex)
@@ -345,13 +346,13 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void OnShareAddressLocationTapped(VcardAddress param)
+        private async void OnShareAddressLocationTapped(VcardAddress param)
         {
             try
             {
                 if (param.MapLocationUrl.EmptyIfNull().Length > 0)
                 {
-                    Xamarin.Essentials.Share.RequestAsync(param.MapLocationUrl, title: param.Address);
+                    await Xamarin.Essentials.Share.RequestAsync(param.MapLocationUrl, title: param.Address);
 
                 }
             }
@@ -417,7 +418,7 @@ namespace GaltaDor.ViewModels
         }
 
         #region Methods
-        private void OnViewLinkTapped(VcardLink param)
+        private async void OnViewLinkTapped(VcardLink param)
         {
             if (IsBusy)
             {
@@ -428,7 +429,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                Xamarin.Essentials.Launcher.OpenAsync(param.Url);
+                await Xamarin.Essentials.Launcher.OpenAsync(param.Url);
             }
             catch (Exception ex)
             {
@@ -440,7 +441,7 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void OnShareLinkTapped(VcardLink param)
+        private async void OnShareLinkTapped(VcardLink param)
         {
             if (IsBusy)
             {
@@ -451,7 +452,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                Xamarin.Essentials.Share.RequestAsync(param.Url, title: param.Name);
+                await Xamarin.Essentials.Share.RequestAsync(param.Url, title: param.Name);
             }
             catch (Exception ex)
             {
@@ -463,7 +464,7 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void OnViewDocumentTapped(MediaFileMapping param)
+        private async void OnViewDocumentTapped(MediaFileMapping param)
         {
             if (IsBusy)
             {
@@ -474,7 +475,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                Xamarin.Essentials.Launcher.OpenAsync(param.MediaURL);
+                await Xamarin.Essentials.Launcher.OpenAsync(param.MediaURL);
             }
             catch (Exception ex)
             {
@@ -486,7 +487,7 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        private void OnShareDocumentTapped(MediaFileMapping param)
+        private async void OnShareDocumentTapped(MediaFileMapping param)
         {
             if (IsBusy)
             {
@@ -497,7 +498,7 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                Xamarin.Essentials.Share.RequestAsync(param.MediaURL, title: param.Description);
+                await Xamarin.Essentials.Share.RequestAsync(param.MediaURL, title: param.Description);
             }
             catch (Exception ex)
             {
