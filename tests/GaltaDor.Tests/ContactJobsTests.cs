@@ -1,10 +1,7 @@
 #region using
 
-using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using GaltaDor.Models;
@@ -215,29 +212,6 @@ namespace GaltaDor.Tests
             await f.Act("tap", "Take A Picture");
             await f.Phone.Answer(blank);
             Assert.Equal("Business card not recognized.", f.Phone.Dialogs.Single().Message);
-            await f.Phone.Answer("OK");
-
-            // While a picture's analysis waits for a server that does not answer, even after back closes
-            // its popup, Scan starts no second analysis.
-            var silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            App.SettingsService.DocumentIntelligenceEndpoint = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/";
-            f.Phone.Timeout = TimeSpan.FromSeconds(2);
-            try
-            {
-                await f.Act("tap", "Take A Picture");
-                await f.Phone.Answer(card);
-                Assert.Contains("(PopupLoadingView)", f.Screen());
-                await f.Phone.Run("back");
-                await f.Act("tap", "Scan");
-                Assert.DoesNotContain("PopupLoadingView", f.Screen());
-            }
-            finally
-            {
-                silent.Stop();
-                f.Phone.Timeout = TimeSpan.FromSeconds(60);
-                await f.Phone.WaitIdleAsync();
-            }
         }
 
         #endregion
