@@ -117,9 +117,9 @@ namespace GaltaDor.ViewModels
             {
                 int startYear = 1900;
                 int endYear = DateTime.Now.Date.Year;
-                Years = new ObservableCollection<int>(Functions.GetYearsSouce(startYear, endYear));
+                Years = new ObservableCollection<int>(Functions.GetYearsSource(startYear, endYear));
 
-                Months = new ObservableCollection<Month>(Functions.GetMonthsSouce());
+                Months = new ObservableCollection<Month>(Functions.GetMonthsSource());
             }
             catch (Exception ex)
             {

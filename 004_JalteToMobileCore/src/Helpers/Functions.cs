@@ -340,7 +340,7 @@ namespace JalteTo.Mobile.Core.Helpers
 
         #region Date and Time Sources
 
-        public static List<int> GetYearsSouce(int minYear, int maxYear)
+        public static List<int> GetYearsSource(int minYear, int maxYear)
         {
             try
             {
@@ -360,7 +360,7 @@ namespace JalteTo.Mobile.Core.Helpers
             }
         }
 
-        public static List<Month> GetMonthsSouce()
+        public static List<Month> GetMonthsSource()
         {
             try
             {
