@@ -365,7 +365,6 @@ namespace JalteTo.Mobile.Core.Helpers
             try
             {
                 var source = CultureInfo.CurrentCulture.DateTimeFormat.MonthGenitiveNames;
-                var source2 = CultureInfo.CurrentCulture.DateTimeFormat.MonthNames;
 
                 return new List<Month>()
                 {
