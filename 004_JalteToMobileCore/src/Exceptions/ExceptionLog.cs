@@ -1,4 +1,5 @@
 using JalteTo.Mobile.Core.Base;
+using JalteTo.Mobile.Core.Helpers;
 using System;
 using JalteTo.Mobile.Core.Models.Base;
 using Xamarin.Forms;
@@ -20,7 +21,7 @@ namespace JalteTo.Mobile.Core.Exceptions
 
         public ExceptionLog()
         {
-            SystemApplicationID = 4;
+            SystemApplicationID = (int)CoreEnumerations.SystemApplication.Mobile_FieldServices;
             UserID = (Application.Current as BaseApp).UserID;
         }
     
