@@ -26,7 +26,7 @@ namespace GaltaDor.Services
         private const string AddressSubPrefix = ":;;";
         private const string EmailPrefix = "EMAIL:";
         private const string WebsiteUrlPrefix = "URL:";
-        private const string NotePrefrix = "NOTE:";
+        private const string NotePrefix = "NOTE:";
         private const string Footer = "END:VCARD";
         #endregion
 
@@ -122,7 +122,7 @@ namespace GaltaDor.Services
 
                 if (!string.IsNullOrEmpty(contact.Note))
                 {
-                    vcard.Append(NotePrefrix);
+                    vcard.Append(NotePrefix);
                     vcard.Append(contact.Note);
                     vcard.Append(NewLine);
                 }
