@@ -188,12 +188,12 @@ namespace GaltaDor.Services
 
             try
             {
-                HttpWebResponse httpWebReponse = (HttpWebResponse)((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
-                _stream = httpWebReponse.GetResponseStream();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                _stream = httpWebResponse.GetResponseStream();
 
                 using (BinaryReader br = new BinaryReader(_stream))
                 {
-                    int len = (int)(httpWebReponse.ContentLength);
+                    int len = (int)(httpWebResponse.ContentLength);
                     if (len < 0)
                     {
                         // A chunked answer reports no length (-1): the stream is read to its end.
@@ -209,7 +209,7 @@ namespace GaltaDor.Services
                 }
 
                 _stream.Close();
-                httpWebReponse.Close();
+                httpWebResponse.Close();
             }
             catch (Exception)
             {
