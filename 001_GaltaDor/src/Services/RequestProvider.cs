@@ -86,10 +86,9 @@ namespace GaltaDor.Services
                 }
 
                 string content = await response.Content.ReadAsStringAsync();
-                string serialized = content;
                 // Deserialization runs on the thread pool, which keeps large payloads off the
                 // caller's thread.
-                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(serialized, SerializerSettings));
+                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(content, SerializerSettings));
             }
             catch(OperationCanceledException oce)
             {
@@ -141,8 +140,7 @@ namespace GaltaDor.Services
                 }
 
                 string responseContent = await response.Content.ReadAsStringAsync();
-                string serialized = responseContent;
-                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(serialized, SerializerSettings));
+                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(responseContent, SerializerSettings));
             }
             catch (OperationCanceledException oce)
             {
@@ -215,14 +213,13 @@ namespace GaltaDor.Services
                 bool success = await HandleResponse(response, canShowToast);
 
                 string responseContent = await response.Content.ReadAsStringAsync();
-                string serialized = responseContent;
 
                 if (!success)
                 {
                     return default(TResult);
                 }
 
-                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(serialized, SerializerSettings));
+                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(responseContent, SerializerSettings));
             }
             catch (Exception ex)
             {
@@ -262,8 +259,7 @@ namespace GaltaDor.Services
                 }
 
                 string responseContent = await response.Content.ReadAsStringAsync();
-                string serialized = responseContent;
-                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(serialized, SerializerSettings));
+                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(responseContent, SerializerSettings));
             }
             catch (Exception ex)
             {
@@ -299,8 +295,7 @@ namespace GaltaDor.Services
                 }
 
                 string responseContent = await response.Content.ReadAsStringAsync();
-                string serialized = responseContent;
-                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(serialized, SerializerSettings));
+                return await Task.Run(() => JsonConvert.DeserializeObject<TResult>(responseContent, SerializerSettings));
             }
             catch (Exception ex)
             {
