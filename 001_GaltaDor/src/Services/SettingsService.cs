@@ -638,9 +638,9 @@ namespace GaltaDor.Services
                 // LoyaltyMemberID stays 0. Unlike SetLoyaltyMember, this leaves IsLoggedIn, the
                 // session GUID and App.LocalDatabase untouched.
                 IsGuestUser = true;
-                Identifier = "9BB1A20D-4539-40C3-9AE7-7E13A531AEBD";
-                LoyaltyMemberID = 0;
-                LoyaltyMemberGUID = "45338CED-7997-4F83-BE24-D7B346CA0355";
+                Identifier = Definitions.GuestIdentifier;
+                LoyaltyMemberID = Definitions.GuestLoyaltyMemberID;
+                LoyaltyMemberGUID = Definitions.GuestLoyaltyMemberGUID;
                 FirstName = "";
                 LastName = "";
                 Nickname = "";
