@@ -341,7 +341,7 @@ namespace GaltaDor.Services
         /// <inheritdoc />
         public string WebBackOfficeConnectionString
         {
-            get => GetValueOrDefault(IdWebBackOfficeConnectionString, "https://backoffice.example/");
+            get => GetValueOrDefault(IdWebBackOfficeConnectionString, Definitions.UrlBackOfficeWeb);
             set => AddOrUpdateValue(IdWebBackOfficeConnectionString, value);
         }
 
