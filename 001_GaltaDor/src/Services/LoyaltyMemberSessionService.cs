@@ -44,7 +44,7 @@ namespace GaltaDor.Services
                     LoyaltyMemberSessionGUID = Guid.NewGuid(),
                     Identifier = App.SettingsService.Identifier,
                     Password = App.SettingsService.Password,
-                    StatusID = 1,
+                    StatusID = (int)Enumerations.LoyaltyMemberSessionStatus.Active,
                     SystemLoginTypeID = (byte)type,
                 };
 
