@@ -23,7 +23,7 @@ namespace GaltaDor.Models
         {
             try
             {
-                SystemApplicationID = 5; //Tribe Consumer.
+                SystemApplicationID = Definitions.SystemApplicationID; //Tribe Consumer.
             }
             catch (Exception e)
             {
