@@ -8,9 +8,9 @@ namespace GaltaDor.Services
     {
         Task<List<MobileNotification>> GetInboxLiveAsync(int skip, int take = 0);
 
-        Task<bool> UpdateReadLiveAsync(int fsmNotificationDetailID);
+        Task<bool> UpdateReadLiveAsync(int mobileNotificationDetailID);
 
-        Task<MobileNotification> GetItemLiveAsync(int fsmMobileNotificationID);
+        Task<MobileNotification> GetItemLiveAsync(int mobileNotificationID);
 
         Task<int> GetUnreadCount();
 

@@ -61,20 +61,18 @@ namespace GaltaDor.Services
             }
         }
 
-        public override async Task<MobileNotification> GetItemLiveAsync(int fsmNotificationID)
+        public override async Task<MobileNotification> GetItemLiveAsync(int mobileNotificationID)
         {
             try
             {
                 var request = new MobileNotification_Parameter
                 {
-                    MobileNotificationID = fsmNotificationID,
+                    MobileNotificationID = mobileNotificationID,
                     LoyaltyMemberID = App.SettingsService.LoyaltyMemberID
                 };
 
                 var uri = UriHelper.CombineUri(App.SettingsService.ApiConnectionString, ApiUrlBase, "Detail");
-                var fsmNotification = await _requestProvider.PostAsync<MobileNotification, MobileNotification_Parameter>(uri, request);
-
-                return fsmNotification;
+                return await _requestProvider.PostAsync<MobileNotification, MobileNotification_Parameter>(uri, request);
             }
             catch (Exception e)
             {
