@@ -13,7 +13,7 @@ namespace GaltaDor.Services
         /// <summary>
         /// Raised when an action is triggered.
         /// </summary>
-        public event EventHandler<MobileNotification> ActionTriggered = async (sender, not) =>
+        public event EventHandler<MobileNotification> ActionTriggered = async (sender, notification) =>
         {
             // Default handler opens the alert detail page for the notification's ID. Errors from
             // resolving the navigation service or from the navigation are handled here and do not
@@ -21,7 +21,7 @@ namespace GaltaDor.Services
             try
             {
                 var navigationService = ViewModelLocator.Resolve<INavigationService>();
-                await navigationService.NavigateToAsync<AlertDetailViewModel>(not.MobileNotificationID);
+                await navigationService.NavigateToAsync<AlertDetailViewModel>(notification.MobileNotificationID);
             }
             catch (Exception ex)
             {
