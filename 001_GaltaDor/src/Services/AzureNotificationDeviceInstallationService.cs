@@ -65,9 +65,9 @@ namespace GaltaDor.Services
         {
             try
             {
-                var deviceInstallation = ServiceContainer.Resolve<IDeviceInstallationService>();
+                var deviceInstallationService = ServiceContainer.Resolve<IDeviceInstallationService>();
 
-                if (string.IsNullOrWhiteSpace(deviceInstallation.Token) || App.SettingsService.AzureNotificationToken == deviceInstallation.Token)
+                if (string.IsNullOrWhiteSpace(deviceInstallationService.Token) || App.SettingsService.AzureNotificationToken == deviceInstallationService.Token)
                 {
                     return;
                 }
