@@ -20,7 +20,7 @@ namespace GaltaDor.Models
         bool _isAgree_PrivacyPolicyTermsAndConditions;
         bool _isAgree_PersonnalInformation;
         bool _isAgree_Notifications;
-        Media _nicMediFile;
+        Media _nicMediaFile;
 
         public string Email { get; set; }
         public string PasswordEnc { get; set; }
@@ -48,7 +48,7 @@ namespace GaltaDor.Models
 
         public bool CanCreateAccount => IsAgree_PrivacyPolicyTermsAndConditions && IsAgree_PersonnalInformation;
 
-        public Media NicMediaFile { get => _nicMediFile; set { _nicMediFile = value; OnPropertyChanged(nameof(NicMediaFile)); } }
+        public Media NicMediaFile { get => _nicMediaFile; set { _nicMediaFile = value; OnPropertyChanged(nameof(NicMediaFile)); } }
         [JsonIgnore]
         public bool HasNicPicture { get => _hasNicPicture; set { _hasNicPicture = value; OnPropertyChanged(nameof(HasNicPicture)); } }
         [JsonIgnore]
