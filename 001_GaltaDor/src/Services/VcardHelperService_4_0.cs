@@ -26,7 +26,7 @@ namespace GaltaDor.Services
         private const string AddressSubPrefix = ":;;";
         private const string EmailPrefix = "EMAIL:";
         private const string WebsiteUrlPrefix = "URL:";
-        private const string NotePrefrix = "NOTE:";
+        private const string NotePrefix = "NOTE:";
         private const string Footer = "END:VCARD";
         #endregion
 
@@ -122,7 +122,7 @@ namespace GaltaDor.Services
 
                 if (!string.IsNullOrEmpty(contact.Note))
                 {
-                    vcard.Append(NotePrefrix);
+                    vcard.Append(NotePrefix);
                     vcard.Append(contact.Note);
                     vcard.Append(NewLine);
                 }
@@ -188,12 +188,12 @@ namespace GaltaDor.Services
 
             try
             {
-                HttpWebResponse httpWebReponse = (HttpWebResponse)((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
-                _stream = httpWebReponse.GetResponseStream();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                _stream = httpWebResponse.GetResponseStream();
 
                 using (BinaryReader br = new BinaryReader(_stream))
                 {
-                    int len = (int)(httpWebReponse.ContentLength);
+                    int len = (int)(httpWebResponse.ContentLength);
                     if (len < 0)
                     {
                         // A chunked answer reports no length (-1): the stream is read to its end.
@@ -209,7 +209,7 @@ namespace GaltaDor.Services
                 }
 
                 _stream.Close();
-                httpWebReponse.Close();
+                httpWebResponse.Close();
             }
             catch (Exception)
             {
