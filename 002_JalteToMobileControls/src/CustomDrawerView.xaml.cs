@@ -13,7 +13,7 @@ namespace JalteTo.Mobile.Controls
         private View _drawerContent;
         private double yHalfPosition, yFullPosition, yZeroPosition;
         private int currentPosition;
-        private double currentPostionY;
+        private double currentPositionY;
         private bool up, down, isTurnY;
         private double valueY, y;
         private int screenHeight, screenWidth;
@@ -69,7 +69,7 @@ namespace JalteTo.Mobile.Controls
                 yZeroPosition = 0;
 
                 currentPosition = (int)MainDrawerPosition.AtZero;              
-                currentPostionY = yZeroPosition;
+                currentPositionY = yZeroPosition;
 
                 backdrop.InputTransparent = true;
                 backdrop.FadeTo(0);
@@ -123,25 +123,25 @@ namespace JalteTo.Mobile.Controls
                         {
                             if (Device.RuntimePlatform == "Android")
                             {
-                                if (yFullPosition < currentPostionY + (-1 * e.TotalY))
+                                if (yFullPosition < currentPositionY + (-1 * e.TotalY))
                                 {
                                     drawer.TranslateTo(drawer.X, -yFullPosition, 250);
                                 }
                                 else
                                 {
-                                    drawer.TranslateTo(drawer.X, (-1 * (currentPostionY + (-1 * e.TotalY))), 250);
+                                    drawer.TranslateTo(drawer.X, (-1 * (currentPositionY + (-1 * e.TotalY))), 250);
                                 }
                             }
                             else
                             {
 
-                                if (yFullPosition < currentPostionY + (-1 * e.TotalY))
+                                if (yFullPosition < currentPositionY + (-1 * e.TotalY))
                                 {
                                     drawer.TranslateTo(drawer.X, -yFullPosition, 20);
                                 }
                                 else
                                 {
-                                    drawer.TranslateTo(drawer.X, (-1 * (currentPostionY + (-1 * e.TotalY))), 20);
+                                    drawer.TranslateTo(drawer.X, (-1 * (currentPositionY + (-1 * e.TotalY))), 20);
                                 }
                             }
                         }
@@ -149,24 +149,24 @@ namespace JalteTo.Mobile.Controls
                         {
                             if (Device.RuntimePlatform == "Android")
                             {
-                                if (yZeroPosition > currentPostionY - e.TotalY)
+                                if (yZeroPosition > currentPositionY - e.TotalY)
                                 {
                                     drawer.TranslateTo(drawer.X, -yZeroPosition, 250);
                                 }
                                 else
                                 {                                
-                                    drawer.TranslateTo(drawer.X, (-(currentPostionY - e.TotalY)), 250);
+                                    drawer.TranslateTo(drawer.X, (-(currentPositionY - e.TotalY)), 250);
                                 }
                             }
                             else
                             {
-                                if (yZeroPosition > currentPostionY - e.TotalY)
+                                if (yZeroPosition > currentPositionY - e.TotalY)
                                 {
                                     drawer.TranslateTo(drawer.X, -yZeroPosition, 20);
                                 }
                                 else
                                 {                                
-                                    drawer.TranslateTo(drawer.X, (-(currentPostionY - e.TotalY)), 20);
+                                    drawer.TranslateTo(drawer.X, (-(currentPositionY - e.TotalY)), 20);
                                 }
                             }
                         }
@@ -219,13 +219,13 @@ namespace JalteTo.Mobile.Controls
                     {
                         drawer.TranslateTo(drawer.X, -yHalfPosition);
                         currentPosition = (int)MainDrawerPosition.AtHalf;
-                        currentPostionY = yHalfPosition;
+                        currentPositionY = yHalfPosition;
                     }
                     else
                     {
                         drawer.TranslateTo(drawer.X, -yFullPosition);
                         currentPosition = (int)MainDrawerPosition.AtFull;
-                        currentPostionY = yFullPosition;
+                        currentPositionY = yFullPosition;
                     }
 
                 }
@@ -233,7 +233,7 @@ namespace JalteTo.Mobile.Controls
                 {
                     drawer.TranslateTo(drawer.X, -yFullPosition);
                     currentPosition = (int)MainDrawerPosition.AtFull;
-                    currentPostionY = yFullPosition;
+                    currentPositionY = yFullPosition;
                 }
 
                 backdrop.InputTransparent = false;
@@ -260,14 +260,14 @@ namespace JalteTo.Mobile.Controls
                     {
                         drawer.TranslateTo(drawer.X, -yHalfPosition);
                         currentPosition = (int)MainDrawerPosition.AtHalf;
-                        currentPostionY = yHalfPosition;
+                        currentPositionY = yHalfPosition;
                     }
                     else
                     {
                         backdrop.FadeTo(0);
                         drawer.TranslateTo(drawer.X, -yZeroPosition);
                         currentPosition = (int)MainDrawerPosition.AtZero;
-                        currentPostionY = yZeroPosition;
+                        currentPositionY = yZeroPosition;
                     }
                 }
                 else if (currentPosition == (int)MainDrawerPosition.AtHalf)
@@ -275,7 +275,7 @@ namespace JalteTo.Mobile.Controls
                     backdrop.FadeTo(0);
                     drawer.TranslateTo(drawer.X, -yZeroPosition);
                     currentPosition = (int)MainDrawerPosition.AtZero;
-                    currentPostionY = yZeroPosition;
+                    currentPositionY = yZeroPosition;
                 }
 
                 if (currentPosition > (int)MainDrawerPosition.AtZero)
