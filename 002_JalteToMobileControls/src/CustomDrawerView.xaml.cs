@@ -55,10 +55,8 @@ namespace JalteTo.Mobile.Controls
                 base.OnSizeAllocated(width, height);
                 var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
                 var density = mainDisplayInfo.Density;
-                var screenHeight = mainDisplayInfo.Height;
-                var screenWidth = mainDisplayInfo.Width;
-                this.screenHeight = (int)(screenHeight / density);
-                this.screenWidth = (int)(screenWidth / density);
+                this.screenHeight = (int)(mainDisplayInfo.Height / density);
+                this.screenWidth = (int)(mainDisplayInfo.Width / density);
 
                 yHalfPosition = (this.screenHeight / 2) - 60;
                 yFullPosition = (this.screenHeight) - 190;
