@@ -316,10 +316,10 @@ namespace JalteTo.Mobile.Controls
                     BaseModel searchedParameter = this.DataSource.Where(x => x.PickerDisplayText.Trim().ToUpper() == searchedText.ToUpper()).FirstOrDefault();
                     if (searchedParameter == null && AllowUnreferencedData && BaseModelType != null)
                     {
-                        object allowedUnreferecedParameter = Activator.CreateInstance(BaseModelType);
-                        allowedUnreferecedParameter.GetType().GetProperty(DisplayMemberPath).SetValue(allowedUnreferecedParameter, SearchText.Trim());
-                        allowedUnreferecedParameter.GetType().GetProperty("IsAutoCompleteGeneratedItem").SetValue(allowedUnreferecedParameter, true);
-                        searchedParameter = allowedUnreferecedParameter as BaseModel;
+                        object allowedUnreferencedParameter = Activator.CreateInstance(BaseModelType);
+                        allowedUnreferencedParameter.GetType().GetProperty(DisplayMemberPath).SetValue(allowedUnreferencedParameter, SearchText.Trim());
+                        allowedUnreferencedParameter.GetType().GetProperty("IsAutoCompleteGeneratedItem").SetValue(allowedUnreferencedParameter, true);
+                        searchedParameter = allowedUnreferencedParameter as BaseModel;
                     }
 
                     if (searchedParameter != null)
@@ -388,10 +388,10 @@ namespace JalteTo.Mobile.Controls
                         {
                             if (baseModel.IsAutoCompleteGeneratedItem && BaseModelType != null)
                             {
-                                object allowedUnreferecedParameter = Activator.CreateInstance(BaseModelType);
-                                allowedUnreferecedParameter.GetType().GetProperty(DisplayMemberPath).SetValue(allowedUnreferecedParameter, baseModel.PickerDisplayText);
-                                allowedUnreferecedParameter.GetType().GetProperty("IsAutoCompleteGeneratedItem").SetValue(allowedUnreferecedParameter, true);
-                                item = allowedUnreferecedParameter;
+                                object allowedUnreferencedParameter = Activator.CreateInstance(BaseModelType);
+                                allowedUnreferencedParameter.GetType().GetProperty(DisplayMemberPath).SetValue(allowedUnreferencedParameter, baseModel.PickerDisplayText);
+                                allowedUnreferencedParameter.GetType().GetProperty("IsAutoCompleteGeneratedItem").SetValue(allowedUnreferencedParameter, true);
+                                item = allowedUnreferencedParameter;
                             }
                         }
                     }
