@@ -29,30 +29,30 @@ namespace JalteTo.Mobile.Controls
 
         static void OnLabelChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is CustomGroupContent customGroupContext)
+            if (bindable is CustomGroupContent customGroupContent)
             {
                 if (newValue is string text && text.Length > 0)
                 {
-                    customGroupContext.IsTitleVisible = true;
+                    customGroupContent.IsTitleVisible = true;
                 }
                 else
                 {
-                    customGroupContext.IsTitleVisible = false;
+                    customGroupContent.IsTitleVisible = false;
                 }
             }
         }
 
         static void OnSubTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is CustomGroupContent customGroupContext)
+            if (bindable is CustomGroupContent customGroupContent)
             {
                 if (newValue is string text && text.Length > 0)
                 {
-                    customGroupContext.IsSubTitleVisible = true;
+                    customGroupContent.IsSubTitleVisible = true;
                 }
                 else
                 {
-                    customGroupContext.IsSubTitleVisible = false;
+                    customGroupContent.IsSubTitleVisible = false;
                 }
             }
         }
