@@ -170,8 +170,6 @@ namespace JalteTo.Mobile.Controls
 
                 if (control != null)
                 {
-                    string value = newValue?.ToString();
-
                     if (control.IsPassword)
                     {
                         control.OnPropertyChanged("TextPassword");
