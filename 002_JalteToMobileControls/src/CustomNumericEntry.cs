@@ -447,9 +447,7 @@ namespace JalteTo.Mobile.Controls
                         {
                             decimal myOldFinalNumber = Functions.ToDecimal(Text);
 
-                            var holder = (Functions.ToDecimal((decimal)(myFinalNumber / (decimal)MultipleValue), 0));
-
-                            myFinalNumber = holder * (decimal)MultipleValue;
+                            myFinalNumber = Functions.ToDecimal(myFinalNumber / (decimal)MultipleValue, 0) * (decimal)MultipleValue;
 
                             if (CheckMaxValue && myFinalNumber > MaxValue)
                                 myFinalNumber -= (decimal)MultipleValue;
