@@ -54,18 +54,18 @@ namespace JalteTo.Mobile.Controls
 
             if(item != null)
             {
-                var dataSource = item as SearchHandlerModel;
+                var selectedItem = item as SearchHandlerModel;
 
-                if(dataSource != null)
+                if(selectedItem != null)
                 {
-                    if(dataSource != null && OnProductSelected != null)
+                    if(selectedItem != null && OnProductSelected != null)
                     {
-                        OnProductSelected(this, dataSource);
+                        OnProductSelected(this, selectedItem);
                     }
 
-                    if (OnItemSelectedCommand != null && OnItemSelectedCommand.CanExecute(dataSource))
+                    if (OnItemSelectedCommand != null && OnItemSelectedCommand.CanExecute(selectedItem))
                     {
-                        OnItemSelectedCommand.Execute(dataSource);
+                        OnItemSelectedCommand.Execute(selectedItem);
                     }
                 }
             }
