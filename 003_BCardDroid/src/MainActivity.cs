@@ -27,7 +27,7 @@ namespace BCard.Droid
     [Activity(
         Theme = "@style/MainTheme",
         ScreenOrientation = ScreenOrientation.Portrait,
-        ConfigurationChanges = (ConfigChanges)(ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode),
+        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode,
         LaunchMode = LaunchMode.SingleInstance)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity,
         IOnSuccessListener
