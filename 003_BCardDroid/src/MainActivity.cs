@@ -123,7 +123,7 @@ namespace BCard.Droid
 
             AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
-            LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", false, true));
+            LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", IsModuleLoyalty, IsModuleBcard));
 
             ProcessNotificationActions(Intent);
         }
