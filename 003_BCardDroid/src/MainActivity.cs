@@ -193,7 +193,7 @@ namespace BCard.Droid
             {
                 NotificationManager manager = (NotificationManager)GetSystemService(NotificationService);
 
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     NotificationChannel channel = new NotificationChannel("zentador-alerts", "Alerts", NotificationImportance.High);
                     channel.Description = "Default alerts";

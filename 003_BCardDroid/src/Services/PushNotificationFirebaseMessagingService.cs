@@ -123,7 +123,7 @@ namespace BCard.Droid.Services
                 
                 // The builder already got the same id; it is re-applied only when the device has
                 // that channel.
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var channel = notificationManager.GetNotificationChannel("zentador-alerts");
                     if(channel != null)
