@@ -34,14 +34,14 @@ namespace BCard.Droid.Dependencies
             CultureInfo ci = null;
             try {
                 ci = new CultureInfo(netLanguage);
-            } catch(CultureNotFoundException ex1) {
+            } catch(CultureNotFoundException ex) {
                 try {
                     var fallback = ToDotnetFallbackLanguage(new PlatformCulture(netLanguage));
-                    Console.WriteLine(netLanguage + " failed, trying " + fallback + " (" + ex1.Message + ")");
+                    Console.WriteLine(netLanguage + " failed, trying " + fallback + " (" + ex.Message + ")");
                     ci = new CultureInfo(fallback);
                 }
-                catch (CultureNotFoundException ex2) {
-                    Console.WriteLine(netLanguage + " couldn't be set, using 'en' (" + ex2.Message + ")");
+                catch (CultureNotFoundException fallbackEx) {
+                    Console.WriteLine(netLanguage + " couldn't be set, using 'en' (" + fallbackEx.Message + ")");
                     // "en" is the last resort, so a culture is returned even when both attempts
                     // fail.
                     ci = new CultureInfo("en");
