@@ -78,7 +78,7 @@ namespace BCard.Droid
             var httpClientHandler = new System.Net.Http.HttpClientHandler();
             httpClientHandler.ClientCertificateOptions = System.Net.Http.ClientCertificateOption.Manual;
             httpClientHandler.ServerCertificateCustomValidationCallback =
-                (httpRequestMessage, cert, cetChain, policyErrors) =>
+                (httpRequestMessage, cert, certChain, policyErrors) =>
                 {
                     return policyErrors == System.Net.Security.SslPolicyErrors.None;
                 };
