@@ -12,9 +12,8 @@ namespace BCard.Droid
 
             if (!string.IsNullOrEmpty(descriptor.Id))
             {
-                var bm = _cache.GetOrAdd(descriptor.Id, 
+                return _cache.GetOrAdd(descriptor.Id, 
                     (_) => defaultFactory.ToNative(descriptor));
-                return bm;
             }
             return defaultFactory.ToNative(descriptor);
         }

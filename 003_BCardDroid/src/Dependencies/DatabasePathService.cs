@@ -13,8 +13,7 @@ namespace BCard.Droid.Dependencies
             try
             {
                 // On Android, SpecialFolder.Personal maps to the app's private files directory.
-                var databasePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                return databasePath;
+                return System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             } 
             catch (Exception ex)
             {

@@ -129,7 +129,7 @@ namespace BCard.Droid.Dependencies
                     contentProviderOperations.Add(op.Build());
                 }
 
-                var result = Android.App.Application.Context.ContentResolver.ApplyBatch("com.android.contacts", contentProviderOperations);
+                Android.App.Application.Context.ContentResolver.ApplyBatch("com.android.contacts", contentProviderOperations);
 
                 contentProviderOperations.Clear();
 

@@ -101,10 +101,9 @@ namespace BCard.Droid.Services
                 // ClearTop removes activities above an existing MainActivity in the task.
                 intent.AddFlags(ActivityFlags.ClearTop);
 
-                PendingIntentFlags intentFlags;
                 // From Android 12 (S) a PendingIntent must declare mutability; older versions get
                 // UpdateCurrent alone.
-                intentFlags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
+                PendingIntentFlags intentFlags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
                 // The alert's id is the request code, so each id keeps its own PendingIntent and
                 // UpdateCurrent only overwrites the extras of an alert with the same id.
                 var pendingIntent = PendingIntent.GetActivity(this, notification.Id, intent, intentFlags);
