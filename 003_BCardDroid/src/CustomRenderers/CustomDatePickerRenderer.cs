@@ -72,7 +72,7 @@ namespace BCard.Droid.CustomRenderers
             gradientDrawable.SetColor(Element.BackgroundColor.ToAndroid());
             // Forms units become pixels: radius 8 at density 3 gives 24 px. The stroke width is
             // truncated to int.
-            gradientDrawable.SetCornerRadius((float)Context.ToPixels(ElementV2.CornerRadius));
+            gradientDrawable.SetCornerRadius(Context.ToPixels(ElementV2.CornerRadius));
             gradientDrawable.SetStroke((int)Context.ToPixels(ElementV2.BorderThickness), ElementV2.BorderColor.ToAndroid());
 
             control.SetBackground(gradientDrawable);

@@ -62,7 +62,7 @@ namespace BCard.Droid.CustomRenderers
 
             var gradientDrawable = new GradientDrawable();
             gradientDrawable.SetColor(Element.BackgroundColor.ToAndroid());
-            gradientDrawable.SetCornerRadius(base.Context.ToPixels(ElementV2.CornerRadius));
+            gradientDrawable.SetCornerRadius(Context.ToPixels(ElementV2.CornerRadius));
             gradientDrawable.SetStroke((int)Context.ToPixels(ElementV2.BorderThickness), ElementV2.BorderColor.ToAndroid());
 
             control.SetBackground(gradientDrawable);
