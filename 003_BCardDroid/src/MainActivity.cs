@@ -27,7 +27,7 @@ namespace BCard.Droid
     [Activity(
         Theme = "@style/MainTheme",
         ScreenOrientation = ScreenOrientation.Portrait,
-        ConfigurationChanges = (ConfigChanges)(ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode),
+        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode,
         LaunchMode = LaunchMode.SingleInstance)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity,
         IOnSuccessListener
@@ -78,7 +78,7 @@ namespace BCard.Droid
             var httpClientHandler = new System.Net.Http.HttpClientHandler();
             httpClientHandler.ClientCertificateOptions = System.Net.Http.ClientCertificateOption.Manual;
             httpClientHandler.ServerCertificateCustomValidationCallback =
-                (httpRequestMessage, cert, cetChain, policyErrors) =>
+                (httpRequestMessage, cert, certChain, policyErrors) =>
                 {
                     return policyErrors == System.Net.Security.SslPolicyErrors.None;
                 };
@@ -123,7 +123,7 @@ namespace BCard.Droid
 
             AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
-            LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", false, true));
+            LoadApplication(new GaltaDor.App("DefaultTheme", TenantGUID, IsModuleLoyalty ? "Loyalty.png" : "", "", IsModuleLoyalty, IsModuleBcard));
 
             ProcessNotificationActions(Intent);
         }
@@ -193,7 +193,7 @@ namespace BCard.Droid
             {
                 NotificationManager manager = (NotificationManager)GetSystemService(NotificationService);
 
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     NotificationChannel channel = new NotificationChannel("zentador-alerts", "Alerts", NotificationImportance.High);
                     channel.Description = "Default alerts";
