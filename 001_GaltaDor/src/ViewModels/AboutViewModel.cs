@@ -25,7 +25,7 @@ namespace GaltaDor.ViewModels
 
         #region COMMANDS
 
-        public ICommand CommandChangeThem
+        public ICommand CommandChangeTheme
         {
             get { return new Command(() => OnChangeThemeTapped()); }
         }
@@ -111,9 +111,9 @@ namespace GaltaDor.ViewModels
         #region CONSTRUCTORS
 
         public AboutViewModel(INavigationService navigationService,
-            IThemeService themService) : base(navigationService)
+            IThemeService themeService) : base(navigationService)
         {
-            ThemeService = themService;
+            ThemeService = themeService;
         }
 
         #endregion
