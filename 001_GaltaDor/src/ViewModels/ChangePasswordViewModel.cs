@@ -201,7 +201,7 @@ namespace GaltaDor.ViewModels
                 else
                 {
                     OTPResult = null;
-                    ResetFiels();
+                    ResetFields();
 
                     if (navigationData is bool)
                         IsRecoveryMode = (bool)navigationData;
@@ -218,7 +218,7 @@ namespace GaltaDor.ViewModels
         #endregion
 
         #region Private Methods
-        private void ResetFiels()
+        private void ResetFields()
         {
             try
             {

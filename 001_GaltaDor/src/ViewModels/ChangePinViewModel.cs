@@ -120,7 +120,7 @@ namespace GaltaDor.ViewModels
             {
             LoyaltyMemberService = loyaltyMemberService;
 
-            ResetFiels();
+            ResetFields();
         }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace GaltaDor.ViewModels
         #endregion
 
         #region Private Methods
-        private void ResetFiels()
+        private void ResetFields()
         {
             try
             {

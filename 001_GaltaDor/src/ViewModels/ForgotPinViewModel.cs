@@ -135,7 +135,7 @@ namespace GaltaDor.ViewModels
                 else
                 {
                     OTPResult = null;
-                    ResetFiels();
+                    ResetFields();
 
                     if (navigationData is string)
                     {
@@ -153,7 +153,7 @@ namespace GaltaDor.ViewModels
 
         }
 
-        private void ResetFiels()
+        private void ResetFields()
         {
             try
             {
@@ -349,7 +349,7 @@ namespace GaltaDor.ViewModels
                                 //Confirm
                                 await CoreMessageDialog.ShowAsync(string.Format(Translator.Translate("MSG_PinSentByMail"), loyaltyMember.Email), Translator.Translate("MSG_PinSentByMail_Title"), "OK");
 
-                                ResetFiels();
+                                ResetFields();
 
                                 Application.Current.MainPage = new NavigationPage(new LoginView());
                             }
