@@ -175,11 +175,11 @@ namespace GaltaDor.ViewModels
 
         #region Constructors
 
-        public ChangePasswordViewModel(INavigationService navigationService, IOTPService oTPService
+        public ChangePasswordViewModel(INavigationService navigationService, IOTPService otpService
             , ILoyaltyMemberService loyaltyMemberService)
             : base(navigationService)
         {
-            OTPService = oTPService;
+            OTPService = otpService;
             LoyaltyMemberService = loyaltyMemberService;
             IsRecoveryMode = false;
         }
@@ -391,10 +391,10 @@ namespace GaltaDor.ViewModels
 
                 PasswordValidityService passwordValidityService = new PasswordValidityService();
 
-                List<string> warnnigs = new List<string>();
-                if (!passwordValidityService.Validate(NewPassword, ref warnnigs))
+                List<string> warnings = new List<string>();
+                if (!passwordValidityService.Validate(NewPassword, ref warnings))
                 {
-                    CoreMessageDialog.Show(warnnigs, "", "OK");
+                    CoreMessageDialog.Show(warnings, "", "OK");
                     return false;
                 }
 

@@ -110,9 +110,9 @@ namespace GaltaDor.ViewModels
         #endregion
 
         #region "Constructors"
-        public ForgotPinViewModel(INavigationService navigationService, IOTPService oTPService, ILoyaltyMemberService loyaltyMemberService) : base(navigationService)
+        public ForgotPinViewModel(INavigationService navigationService, IOTPService otpService, ILoyaltyMemberService loyaltyMemberService) : base(navigationService)
         {
-            OTPService = oTPService;
+            OTPService = otpService;
             LoyaltyMemberService = loyaltyMemberService;
         }
 
