@@ -242,7 +242,7 @@ namespace GaltaDor.ViewModels
                     if (outlet.Position != null)
                     {
                         SelectedTabIndex = 1;
-                        CurrentCameraZoomLevel = 20;
+                        CurrentCameraZoomLevel = Definitions.MapZoomLevelPinFocus;
                         CurrentCameraPosition = outlet.Position.Value;
                     }
                     else
