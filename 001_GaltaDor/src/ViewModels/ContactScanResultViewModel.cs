@@ -651,7 +651,7 @@ namespace GaltaDor.ViewModels
                 {
                     media = new Media
                     {
-                        SystemMediaTypeID = 1 //Image
+                        SystemMediaTypeID = (int)SystemMediaType.Image
                     };
 
                     // EmptyIfNull treats a null URL like an empty one. With no URL the viewer
