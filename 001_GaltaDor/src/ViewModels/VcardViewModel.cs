@@ -248,7 +248,7 @@ namespace GaltaDor.ViewModels
             try
             {
                 this.IsQrCodePopUpVisible = false;
-                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresh: forceRefresh); ;
+                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresh: forceRefresh);
 
                 if (vcards != null)
                 {
