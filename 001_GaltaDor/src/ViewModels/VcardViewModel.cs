@@ -161,7 +161,7 @@ namespace GaltaDor.ViewModels
             ShareDepartmentLocation();
         });
 
-        public ICommand CommandContextButton3 => new Command(() =>
+        public ICommand CommandOcrTest => new Command(() =>
         {
             try
             {
