@@ -178,7 +178,7 @@ namespace GaltaDor.ViewModels
 
                 IsLoading = true;
 
-                string newPasswordEncrypted = Encryption.GenerateHash(NewPIN, HashKey);
+                string newPinEncrypted = Encryption.GenerateHash(NewPIN, HashKey);
                 string currentPinEncrypted = Encryption.GenerateHash(CurrentPIN, HashKey);
                 string confirmPinEncrypted = Encryption.GenerateHash(ConfirmPIN, HashKey);
 
@@ -186,7 +186,7 @@ namespace GaltaDor.ViewModels
                 {
 					LoyaltyMemberGUID=Guid.Parse(App.SettingsService.LoyaltyMemberGUID),
                     LoyaltyMemberID = App.SettingsService.LoyaltyMemberID,
-                    NewPinEnc = newPasswordEncrypted,
+                    NewPinEnc = newPinEncrypted,
                     CurrentPinEnc = currentPinEncrypted,
                     ConfirmPinEnc = confirmPinEncrypted,
                     IsRecoveryMode = false
@@ -196,8 +196,8 @@ namespace GaltaDor.ViewModels
                 {
                     if (result.IsSuccessful)
                     {
-                        App.SettingsService.Password = newPasswordEncrypted;
-                        App.SettingsService.PIN = newPasswordEncrypted;
+                        App.SettingsService.Password = newPinEncrypted;
+                        App.SettingsService.PIN = newPinEncrypted;
 
                         await GoBackAsync(LoyaltyMember,true);
 
