@@ -108,7 +108,7 @@ namespace GaltaDor.ViewModels
         #region Constructor
 
         public LoginViewModel(INavigationService navigationService,
-                               ILoyaltyMemberSessionService userSessionService
+                               ILoyaltyMemberSessionService loyaltyMemberSessionService
             ) :
                                base(navigationService)
         {
@@ -116,7 +116,7 @@ namespace GaltaDor.ViewModels
             {
                 AllowRegistration = App.SettingsService.IsModuleLoyalty;
                 AllowGuestAccount = App.SettingsService.IsModuleLoyalty;
-                _loyaltyMemberSessionService = userSessionService;
+                _loyaltyMemberSessionService = loyaltyMemberSessionService;
 
                 _userName = new ValidatableObject<string>();
                 _password = new ValidatableObject<string>();
