@@ -293,7 +293,7 @@ namespace GaltaDor.ViewModels
 
         private async void Save()
         {
-            bool updateEmailAddress = false;
+            bool isProfileUpdated = false;
             try
             {
                 IsBusy = true;
@@ -345,7 +345,7 @@ namespace GaltaDor.ViewModels
                         {
                             App.SettingsService.SetLoyaltyMember(loyaltyMemberUpdateProfileResult.LoyaltyMember);
                             SetLoyaltyMember(loyaltyMemberUpdateProfileResult.LoyaltyMember);
-                            updateEmailAddress = true;
+                            isProfileUpdated = true;
                         }
                     }
                     else
@@ -355,7 +355,7 @@ namespace GaltaDor.ViewModels
                     }
                 }
 
-                if (!updateEmailAddress)
+                if (!isProfileUpdated)
                 {
                     SetLoyaltyMember(OriginalLoyaltyMember);
                 }
