@@ -63,8 +63,7 @@ namespace GaltaDor.ViewModels
             {
                 if ("https://loyalty-portal.example/".Length > 0 && App.SettingsService.UrlTermsAndConditions.EmptyIfNull().Length > 0)
                 {
-                    var url = UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlTermsAndConditions);
-                    return url;
+                    return UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlTermsAndConditions);
                 }
                 else return "";
             }
@@ -75,8 +74,7 @@ namespace GaltaDor.ViewModels
             {
                 if ("https://loyalty-portal.example/".Length > 0 && App.SettingsService.UrlPrivacyPolicy.EmptyIfNull().Length > 0)
                 {
-                    var url = UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlPrivacyPolicy);
-                    return url;
+                    return UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlPrivacyPolicy);
                 }
                 else
                 {
