@@ -252,11 +252,11 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                var imagetobase64string = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
+                var media = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
 
-                if (imagetobase64string != null)
+                if (media != null)
                 {
-                    LoyaltyMemberSignup.SetNicPicture(imagetobase64string);
+                    LoyaltyMemberSignup.SetNicPicture(media);
                 }
             }
             catch (Exception e)
