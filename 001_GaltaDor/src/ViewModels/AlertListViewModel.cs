@@ -16,7 +16,7 @@ namespace GaltaDor.ViewModels
     {
         #region PRIVATE PROPERTIES
         
-        private ObservableCollection<MobileNotification> _fsmNotifications;
+        private ObservableCollection<MobileNotification> _notifications;
         private int _remainingItemsThreshold;
         private bool _isRefreshingNotifications;
 
@@ -37,10 +37,10 @@ namespace GaltaDor.ViewModels
 
         public ObservableCollection<MobileNotification> Notifications
         {
-            get => _fsmNotifications;
+            get => _notifications;
             set
             {
-                _fsmNotifications = value;
+                _notifications = value;
                 OnPropertyChanged(nameof(Notifications));
             }
         }
@@ -102,11 +102,11 @@ namespace GaltaDor.ViewModels
         #region CONSTRUCTOR
 
         public AlertListViewModel(JalteTo.Mobile.Core.Services.INavigationService navigationService,
-            IMobileNotificationService? fSMNotificationService) : base(navigationService)
+            IMobileNotificationService? mobileNotificationService) : base(navigationService)
         {
             try
             {
-                MobileNotificationService = fSMNotificationService;
+                MobileNotificationService = mobileNotificationService;
                 Notifications = null;
                 RemainingItemsThreshold = -1;
             }
