@@ -19,7 +19,7 @@ namespace GaltaDor.ViewModels
         private ObservableCollection<Models.LoyaltyTransactionHistory> _transactions;
         private int _remainingItemsThreshold;
         private readonly ILoyaltyMemberService LoyaltyMemberService;
-        private bool _isRefreshingNotifications;
+        private bool _isRefreshingTransactions;
         #endregion
 
         #region Properties
@@ -74,15 +74,15 @@ namespace GaltaDor.ViewModels
             }
         }
 
-        public bool IsRefreshingNotifications {
+        public bool IsRefreshingTransactions {
             get
             {
-                return _isRefreshingNotifications;
+                return _isRefreshingTransactions;
             }
             set
             {
-                _isRefreshingNotifications = value;
-                OnPropertyChanged(nameof(IsRefreshingNotifications));
+                _isRefreshingTransactions = value;
+                OnPropertyChanged(nameof(IsRefreshingTransactions));
             }
         }
         #endregion
@@ -182,7 +182,7 @@ namespace GaltaDor.ViewModels
             finally
             {
                 IsBusy = false;
-                IsRefreshingNotifications = false;
+                IsRefreshingTransactions = false;
             }
 
         }
