@@ -60,14 +60,14 @@ namespace GaltaDor.ViewModels
         {
             try
             {
-                if (navigationData is MobileNotification not)
+                if (navigationData is MobileNotification notification)
                 {
-                    ReadNotification(not);
+                    ReadNotification(notification);
                 }
 
-                if (navigationData is int fsmNotificationID)
+                if (navigationData is int mobileNotificationID)
                 {
-                    LoadNotificationDetail(fsmNotificationID);
+                    LoadNotificationDetail(mobileNotificationID);
                 }
 
                 return base.InitializeAsync(navigationData);
@@ -84,17 +84,17 @@ namespace GaltaDor.ViewModels
         
         #region HELPERS
         
-        private async void ReadNotification(MobileNotification not)
+        private async void ReadNotification(MobileNotification notification)
         {
             try
             {
-                Notification = not;
+                Notification = notification;
                 
                 if (Notification.IsRead == false)
                 {
                     var mobileNotificationService = ViewModelLocator.Resolve<IMobileNotificationService>();
 
-                    if (await mobileNotificationService.UpdateReadLiveAsync(not.MobileNotificationDetailID))
+                    if (await mobileNotificationService.UpdateReadLiveAsync(notification.MobileNotificationDetailID))
                     {
                         Notification.IsRead = true;
                         Notification.DateRead = DateTimeOffset.Now;
@@ -107,7 +107,7 @@ namespace GaltaDor.ViewModels
             }
         }
         
-        private async void LoadNotificationDetail(int fsmNotificationID)
+        private async void LoadNotificationDetail(int mobileNotificationID)
         {
             try
             {
@@ -115,7 +115,7 @@ namespace GaltaDor.ViewModels
                 
                 var service = ViewModelLocator.Resolve<IMobileNotificationService>();
 
-                var item = await service.GetItemLiveAsync(fsmNotificationID);
+                var item = await service.GetItemLiveAsync(mobileNotificationID);
 
                 if (item != null)
                 {
