@@ -47,15 +47,15 @@ namespace GaltaDor.Views
         {
             try
             {
-                string TypedPIN = this.txtPIN.Text;
-                if (ValidPIN.EmptyIfNull().Length > 0 && TypedPIN != ValidPIN)
+                string typedPIN = this.txtPIN.Text;
+                if (ValidPIN.EmptyIfNull().Length > 0 && typedPIN != ValidPIN)
                 {
                     await CoreMessageDialog.ShowAsync(Translator.Translate("InvalidPin"), "", "OK");
                     ClearPIN();
                 }
                 else
                 {
-                    await ViewModelBase.GoBackAsync(TypedPIN, true);
+                    await ViewModelBase.GoBackAsync(typedPIN, true);
                 }
             }
             catch (Exception ex)
