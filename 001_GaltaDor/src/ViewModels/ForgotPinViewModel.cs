@@ -110,9 +110,9 @@ namespace GaltaDor.ViewModels
         #endregion
 
         #region "Constructors"
-        public ForgotPinViewModel(INavigationService navigationService, IOTPService oTPService, ILoyaltyMemberService loyaltyMemberService) : base(navigationService)
+        public ForgotPinViewModel(INavigationService navigationService, IOTPService otpService, ILoyaltyMemberService loyaltyMemberService) : base(navigationService)
         {
-            OTPService = oTPService;
+            OTPService = otpService;
             LoyaltyMemberService = loyaltyMemberService;
         }
 
@@ -135,7 +135,7 @@ namespace GaltaDor.ViewModels
                 else
                 {
                     OTPResult = null;
-                    ResetFiels();
+                    ResetFields();
 
                     if (navigationData is string)
                     {
@@ -153,7 +153,7 @@ namespace GaltaDor.ViewModels
 
         }
 
-        private void ResetFiels()
+        private void ResetFields()
         {
             try
             {
@@ -349,7 +349,7 @@ namespace GaltaDor.ViewModels
                                 //Confirm
                                 await CoreMessageDialog.ShowAsync(string.Format(Translator.Translate("MSG_PinSentByMail"), loyaltyMember.Email), Translator.Translate("MSG_PinSentByMail_Title"), "OK");
 
-                                ResetFiels();
+                                ResetFields();
 
                                 Application.Current.MainPage = new NavigationPage(new LoginView());
                             }

@@ -63,8 +63,7 @@ namespace GaltaDor.ViewModels
             {
                 if ("https://loyalty-portal.example/".Length > 0 && App.SettingsService.UrlTermsAndConditions.EmptyIfNull().Length > 0)
                 {
-                    var url = UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlTermsAndConditions);
-                    return url;
+                    return UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlTermsAndConditions);
                 }
                 else return "";
             }
@@ -75,8 +74,7 @@ namespace GaltaDor.ViewModels
             {
                 if ("https://loyalty-portal.example/".Length > 0 && App.SettingsService.UrlPrivacyPolicy.EmptyIfNull().Length > 0)
                 {
-                    var url = UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlPrivacyPolicy);
-                    return url;
+                    return UriHelper.CombineUri("https://loyalty-portal.example/", App.SettingsService.UrlPrivacyPolicy);
                 }
                 else
                 {
@@ -254,11 +252,11 @@ namespace GaltaDor.ViewModels
             {
                 IsBusy = true;
 
-                var imagetobase64string = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
+                var media = await MediaFunctions.TakePhotoAsync_V2(App.SettingsService.LoyaltyMemberID);
 
-                if (imagetobase64string != null)
+                if (media != null)
                 {
-                    LoyaltyMemberSignup.SetNicPicture(imagetobase64string);
+                    LoyaltyMemberSignup.SetNicPicture(media);
                 }
             }
             catch (Exception e)

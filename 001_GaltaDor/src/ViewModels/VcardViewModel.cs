@@ -161,7 +161,7 @@ namespace GaltaDor.ViewModels
             ShareDepartmentLocation();
         });
 
-        public ICommand CommandContextButton3 => new Command(() =>
+        public ICommand CommandOcrTest => new Command(() =>
         {
             try
             {
@@ -248,7 +248,7 @@ namespace GaltaDor.ViewModels
             try
             {
                 this.IsQrCodePopUpVisible = false;
-                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresh: forceRefresh); ;
+                List<Vcard> vcards = await VcardService.GetItemsAsync(forceRefresh: forceRefresh);
 
                 if (vcards != null)
                 {
